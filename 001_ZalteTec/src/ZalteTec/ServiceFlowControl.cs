@@ -258,6 +258,29 @@ namespace ZalteTec
 		}
 
 
+		/// <summary>
+		/// Custom command TestUpload: a heartbeat, which writes UploadSuccessful.txt when sent.
+		/// </summary>
+		public static void TestUpload()
+		{
+			sendHeartbeat_TimerElapsed(null);
+		}
+
+		/// <summary>
+		/// Custom command TestDownload: the MIB download test, which writes DownloadSuccessful.txt.
+		/// </summary>
+		public static void TestDownload()
+		{
+			try
+			{
+				mibManager.IsMibDownloadSuccessful();
+			}
+			catch (Exception exc)
+			{
+				TextLog.AddMessage(exc, false);
+			}
+		}
+
 		private static bool scanForNewDevicesTimerStarted = false;
 		private static readonly Timer scanForNewDevicesTimer = new Timer(new TimerCallback(scanForNewDevices_TimerElapsed));
 		private static object scanForNewDevicesLock = new System.Object();
@@ -834,7 +857,7 @@ namespace ZalteTec
 				//VORHER Bestätigung schicken!
 				ZalteTec.Upload.CommandConfirmationUploader.Upload(collectorVersion, LocalDefinitions.EXE_PATH, configSettings, command, guid);
 
-				if (command == Enum.GetName(typeof(Definitions.RemoteCommands), Definitions.RemoteCommands.Neustart))
+				if (command == Enum.GetName(typeof(Definitions.RemoteCommands), Definitions.RemoteCommands.RESTART_COLLECTOR))
 				{
 					TextLog.AddMessage(50, "Neustart über Website angefordert...", false);
 					if (ServiceHelper.isRunning(argosManagerServiceName))
@@ -847,7 +870,7 @@ namespace ZalteTec
 					}
 				}
 
-				if (command == Enum.GetName(typeof(Definitions.RemoteCommands), Definitions.RemoteCommands.IpRangeChange))
+				if (command == Enum.GetName(typeof(Definitions.RemoteCommands), Definitions.RemoteCommands.SET_IPRANGE))
 				{
 					//Parameter ist eine Strichpunkt-getrennte Liste von IP-Bereichen, analog zum Config-File.
 					//Die Konfiguration wird direkt aus dem Collector geändert.
@@ -861,7 +884,7 @@ namespace ZalteTec
 					TextLog.AddMessage(50, "Konfigurationsdatei für IP-Bereichsänderung abgeändert.", false);
 				}
 
-				if (command == Enum.GetName(typeof(Definitions.RemoteCommands), Definitions.RemoteCommands.GeraeterWalkAnfordern))
+				if (command == Enum.GetName(typeof(Definitions.RemoteCommands), Definitions.RemoteCommands.GET_WALK))
 				{
 					TextLog.AddMessage(50, "Walk für Gerät " + param + " angefordert...", false);
 					//Thread starten, der wiederholt versucht, für das Gerät den Walk abzufragen, bis es schafft (bis 24 Stunden):

@@ -63,6 +63,10 @@ namespace ZalteTec
 
             lock (customCommandLock)
             {
+                if (command == (int)Definitions.ArgosServiceCommand.TestUpload)
+                    ServiceFlowControl.TestUpload();
+                if (command == (int)Definitions.ArgosServiceCommand.TestDownload)
+                    ServiceFlowControl.TestDownload();
             }
         }
 

@@ -21,6 +21,20 @@ namespace Base
         /// Retries and timeout in milliseconds shared by the SNMP access code.
         /// </summary>
         protected static int retries = 3;
+
+        /// <summary>
+        /// The codes of Definitions.SnmpAuthProtokoll and SnmpPrivacyProtokoll that SnmpV3 switches on.
+        /// </summary>
+        protected const byte AUTH_PROT_MD5 = (byte)Definitions.SnmpAuthProtokoll.MD5;
+        protected const byte AUTH_PROT_SHA1 = (byte)Definitions.SnmpAuthProtokoll.SHA1;
+        protected const byte AUTH_PROT_SHA256 = (byte)Definitions.SnmpAuthProtokoll.SHA256;
+        protected const byte AUTH_PROT_SHA384 = (byte)Definitions.SnmpAuthProtokoll.SHA384;
+        protected const byte AUTH_PROT_SHA512 = (byte)Definitions.SnmpAuthProtokoll.SHA512;
+        protected const byte PRIV_PROT_DES = (byte)Definitions.SnmpPrivacyProtokoll.DES;
+        protected const byte PRIV_PROT_TRIPLE_DES = (byte)Definitions.SnmpPrivacyProtokoll.TripleDES;
+        protected const byte PRIV_PROT_AES128 = (byte)Definitions.SnmpPrivacyProtokoll.AES128;
+        protected const byte PRIV_PROT_AES192 = (byte)Definitions.SnmpPrivacyProtokoll.AES192;
+        protected const byte PRIV_PROT_AES256 = (byte)Definitions.SnmpPrivacyProtokoll.AES256;
         protected static int timeOut = 1000;
         /// <summary>
         /// Tried in this order when the library's own text contains invalid characters.

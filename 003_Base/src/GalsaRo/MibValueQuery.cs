@@ -87,18 +87,17 @@ namespace GalsaRo {
                             string formula = mibValue.queryString;
 
                             result.value = BerechneFormelMitOidsAlsOperatoren( ipAddress, formula, true, dataAccess, snmpAuth );
-                            // The formula result is scaled against maxValue here. Types 10, 11 and
-                            // 13 are scaled again after the switch, so a type that matches both
-                            // gets scaled twice.
+                            // The formula result is scaled against maxValue here, and not again
+                            // after the switch.
                             result.value = computePercentValue( ipAddress, mibValue, result.value, dataAccess, snmpAuth );
-                            break;
+                            return result;
                         }
                     case MibValue.TYPE_CALCULATE_FORMULA_WITH_OID_AS_OPERATORS_VALUE_TO_STRING: {
                             string formula = mibValue.queryString;
 
                             result.value = BerechneFormelMitOidsAlsOperatoren( ipAddress, formula, false, dataAccess, snmpAuth );
                             result.value = computePercentValue( ipAddress, mibValue, result.value, dataAccess, snmpAuth );
-                            break;
+                            return result;
                         }
                     case MibValue.TYPE_COMBINE_HEX_VALUES_TO_TEXT: {
                             SnmpQueryResult value1 = SNMP_sharp.GetValueAsStringFromHex( ipAddress, mibValue.queryString, dataAccess, snmpAuth );
@@ -228,7 +227,8 @@ namespace GalsaRo {
                 }
 
                 // This checks mibValue.type, not mibValue.method which was used for the switch.
-                // The scaling is applied here after whichever branch ran.
+                // The scaling is applied here after every branch but the two formula methods,
+                // which scale their own result.
                 if ( mibValue.type == 10
                     || mibValue.type == 11
                     || mibValue.type == 13 ) {

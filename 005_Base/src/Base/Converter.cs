@@ -198,3 +198,34 @@ namespace Base
         #endregion
     }
 }
+
+
+namespace Base
+{
+    public class DatenAbfrage2StringConverter : IValueConverter
+    {
+        #region IValueConverter Members
+
+        /// <summary>
+        /// Gives a datenAbfrage code as its access names it, e.g. "SNMP V1"; unknown codes give null.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            try
+            {
+                return GalsaRo.DataAccessFactory.GetDataAccess(System.Convert.ToByte(value)).GetAbfragemethode();
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion
+    }
+}

@@ -27,6 +27,9 @@ namespace Base
 
         public const int RemoteCommandsIntervalInMinutes = 15;
 
+        public const char LF_CHAR = '\n';
+        public const char TAB_CHAR = '\t';
+
         /// <summary>
         /// NEVER (1 January 9999) serves as the "no date" default for StatusMeldung.datum and
         /// DeviceQueryUpload.abfrageDatum. It is a plain static field, not readonly, so an

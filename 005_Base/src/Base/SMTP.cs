@@ -247,7 +247,7 @@ namespace Base
             return flag;
         }
 
-        public static bool sendTextMail(string receiversSeparatedBySemikolon, string subject, string message, string attachmentFileNames)
+        public static bool sendTextMail(string receiversSeparatedBySemikolon, string subject, string message, string attachmentFileNames = null)
         {
             bool flag = true;
             try
