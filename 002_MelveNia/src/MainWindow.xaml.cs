@@ -1,5 +1,4 @@
 using Hardcodet.Wpf.TaskbarNotification;
-using MergeUdfConfig;
 using System.Windows;
 using System.Windows.Forms;
 using Microsoft.Win32;

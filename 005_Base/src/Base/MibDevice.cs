@@ -29,6 +29,14 @@ namespace Base
         }
 
         /// <summary>
+        /// How MelveNia's device type list shows it.
+        /// </summary>
+        public override string ToString()
+        {
+            return getIdentifier();
+        }
+
+        /// <summary>
         /// The value of type SerienNr, null when the device type has none.
         /// </summary>
         public MibValue getSerialNrMibValue()
