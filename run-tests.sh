@@ -4,6 +4,7 @@
 set -e
 cd "$(dirname "$0")"
 dotnet build Tests/Tests.csproj -nologo -v q
+dotnet build stubs/SettingsTool/SettingsTool.csproj -nologo -v q
 bash stubs/printer/start.sh
 bash stubs/vendor/setup.sh
 set +e
