@@ -21,7 +21,7 @@ namespace Tests
         /// <summary>
         /// Writes a MibDevice encrypted as MibIO reads it (what the vendor's .mib files hold).
         /// </summary>
-        public static void WriteMibFile(string fileName, MibDevice mibDevice)
+        private static void WriteMibFile(string fileName, MibDevice mibDevice)
         {
             XmlSerializer serializer = new XmlSerializer(typeof(MibDevice));
             using (FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write))

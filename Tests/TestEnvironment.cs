@@ -16,6 +16,8 @@ namespace Tests
         static TestEnvironment()
         {
             ExePath = Path.Combine(Path.GetTempPath(), "zaltetec-tests");
+            if (Directory.Exists(ExePath))
+                Directory.Delete(ExePath, true);
             Directory.CreateDirectory(ExePath);
             Base.LocalDefinitions.EXE_PATH = ExePath;
         }

@@ -32,8 +32,8 @@ namespace Tests
     public class TransferTests
     {
         private static readonly string VendorRoot = Environment.GetEnvironmentVariable("VENDOR_ROOT") ?? "/tmp/vendor/www";
-        private static readonly string UploadDir = Environment.GetEnvironmentVariable("UPLOAD_DIR") ?? "/tmp/vendor/uploads";
-        private static readonly string MailDir = Environment.GetEnvironmentVariable("MAIL_DIR") ?? "/tmp/vendor/mails";
+        internal static readonly string UploadDir = Environment.GetEnvironmentVariable("UPLOAD_DIR") ?? "/tmp/vendor/uploads";
+        internal static readonly string MailDir = Environment.GetEnvironmentVariable("MAIL_DIR") ?? "/tmp/vendor/mails";
         private const string FhGuid = "D86396E7-0D7D";
         private static readonly Version CollectorVersion = new Version(3, 1, 4, 1);
         private static readonly CultureInfo De = new CultureInfo("de-DE");
@@ -333,7 +333,7 @@ namespace Tests
             LogManager.Configuration = config;
         }
 
-        private static Dictionary<string, string> ReadZip(Stream stream)
+        internal static Dictionary<string, string> ReadZip(Stream stream)
         {
             using (ZipArchive zip = new ZipArchive(stream, ZipArchiveMode.Read))
                 return zip.Entries.ToDictionary(e => e.FullName, e =>
