@@ -47,8 +47,12 @@ namespace Tests
             List<string> texts = new List<string>();
             foreach (FileInfo file in new DirectoryInfo(TransferTests.UploadDir).GetFiles("*" + kind + "*").Where(f => f.LastWriteTime >= start))
             {
-                using (FileStream fs = file.OpenRead())
-                    texts.AddRange(TransferTests.ReadZip(fs).Values.Where(t => t.Contains("\tMusterkunde\t")));
+                try
+                {
+                    using (FileStream fs = file.OpenRead())
+                        texts.AddRange(TransferTests.ReadZip(fs).Values.Where(t => t.Contains("\tMusterkunde\t")));
+                }
+                catch (InvalidDataException) { } // still being written
             }
             return texts;
         }
