@@ -143,8 +143,6 @@ namespace MelveNia
                 foreach (var file in files)
                 {
                     var md = Base.MibIO.readEncryptedConfig(file);
-                    // An unreadable file gives null; it is left out, as a null entry would break the lookups by name.
-                    if (md == null) continue;
                     geraeteTypenListe.Add(md);
                 }
             }
