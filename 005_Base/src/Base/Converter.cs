@@ -228,4 +228,34 @@ namespace Base
 
         #endregion
     }
+
+
+    public class SnmpProtokoll2StringConverter : IValueConverter
+    {
+        #region IValueConverter Members
+
+        /// <summary>
+        /// Gives an SNMPv3 protocol code as its Definitions name, e.g. "SHA1": the parameter "priv"
+        /// names a privacy protocol, any other an auth protocol; unknown codes give null.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            try
+            {
+                Type protokolle = "priv".Equals(parameter) ? typeof(Definitions.SnmpPrivacyProtokoll) : typeof(Definitions.SnmpAuthProtokoll);
+                return Enum.GetName(protokolle, System.Convert.ToInt32(value));
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion
+    }
 }
