@@ -56,6 +56,7 @@ namespace Tests
             MelveNiaSettings.Content read = MelveNiaSettings.readSettings(Path.Combine(folder, "missing.txt"));
             Assert.NotNull(read.exception);
             Assert.Empty(read.ipRanges);
+            Assert.True(read.smtpCheckCertificate);
         }
 
         [Fact]
@@ -140,6 +141,41 @@ namespace Tests
             MibListingFileManager read = new MibListingFileManager(listing);
             Assert.Equal(new DateTime(2025, 3, 5, 14, 7, 9), read.getMibFile("a.mib").lastModified);
             Assert.Equal(new DateTime(2024, 1, 1), read.getMibFile("b.mib").lastModified);
+        }
+
+        [Theory]
+        [InlineData("a_b.txt", "a_b_1.txt")]
+        [InlineData("a_-1.txt", "a_-1_1.txt")]
+        [InlineData("a_4.txt", "a_5.txt")]
+        public void AnArchivedFileGetsTheNextUnusedName(string existing, string expected)
+        {
+            File.WriteAllText(Path.Combine(folder, existing), "");
+            Assert.Equal(Path.Combine(folder, expected), FileHelper.GetUnusedFileName(Path.Combine(folder, existing)));
+        }
+
+        [Theory]
+        [InlineData("-1.5", -1.5)]
+        [InlineData("0.123", 0.123)]
+        [InlineData("1.2345", 1.2345)]
+        [InlineData("1.234", 1234)]
+        public void NumbersWithADotAreReadByWhereTheDotStands(string text, double expected)
+        {
+            Assert.Equal(expected, Base.Helpers.NumberHelper.convertToDouble(text));
+        }
+
+        [Fact]
+        public void ALeapDayScheduleFallsOnTheLastDayOfFebruary()
+        {
+            Argos.Definitions.ScheduledDay day = new Argos.Definitions.ScheduledDay { dueDate = new DateTime(2024, 2, 29) };
+            Assert.Equal(new DateTime(DateTime.Now.Year, 2, DateTime.DaysInMonth(DateTime.Now.Year, 2), 8, 0, 0), day.dueDate);
+        }
+
+        [Fact]
+        public void APrinterWithoutTypeTakesTheTypeOfTheChange()
+        {
+            Eos.ManagedPrinter printer = new Eos.ManagedPrinter();
+            printer.changeTo(new Eos.ManagedPrinter { printerType = new Eos.PrinterType { name = "Office Printer 400" } });
+            Assert.Equal("Office Printer 400", printer.printerType.name);
         }
     }
 }

@@ -155,6 +155,22 @@ namespace Tests
         }
 
         [Fact]
+        public void MailTakesEveryListedAttachmentAndHtmlWithoutLinkedResource()
+        {
+            UseLocalSmtp(Settings(0));
+            string a = Path.Combine(folder, "a.txt"), b = Path.Combine(folder, "b.txt");
+            File.WriteAllText(a, "A");
+            File.WriteAllText(b, "B");
+
+            Assert.True(SMTP.sendTextMail("collector@vendor.example", "Anhang " + id, "Text", a + "; " + b));
+            Assert.True(SMTP.sendHtmlMail("collector@vendor.example", "Html " + id, "<p>Html</p>", (System.Net.Mail.LinkedResource)null, null));
+
+            List<MimeMessage> mails = new DirectoryInfo(MailDir).GetFiles("*.eml").Select(f => MimeMessage.Load(f.FullName)).ToList();
+            Assert.Equal(new[] { "a.txt", "b.txt" }, mails.Single(m => m.Subject == "Anhang " + id).Attachments.Select(p => p.ContentDisposition.FileName));
+            Assert.Equal("<p>Html</p>", mails.Single(m => m.Subject == "Html " + id).HtmlBody);
+        }
+
+        [Fact]
         public void ExceptionReportGoesOverHttps()
         {
             MelveNiaSettings.Content cfg = Settings(1);
@@ -292,6 +308,32 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void UpdateWithASubfolderIsInstalledBesideEarlierBackupsAndReportedWithoutMail()
+        {
+            MelveNiaSettings.Content cfg = Settings(1, downloadMethod: 1);
+            SMTP.setCustom("kunde@customer.example", "127.0.0.1", null, null, 1, false, false);
+            Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full", "Version", "4.8.09032");
+            File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("SERVICE_TABLE") ?? "/tmp/servicetable", "ArgosManager"), "Running");
+            Directory.CreateDirectory(Path.Combine(folder, "ArgosManager"));
+            File.WriteAllText(Path.Combine(folder, "ArgosManager", "version.txt"), "1.0.0.0");
+            Directory.CreateDirectory(Path.Combine(folder, "Updates", "Backup_1.0.0.0"));
+            Directory.CreateDirectory(Path.Combine(folder, "Updates", "Backup_1.0.0.01"));
+            using (VendorContent vendor = new VendorContent())
+            {
+                vendor.Write("ArgosManagerUpdates/V3/aktuelleVersionNurAusgewaehlte.txt", "");
+                vendor.Write("ArgosManagerUpdates/V3/aktuelleVersion.txt", "1.1.0.0\n");
+                vendor.Write("ArgosManagerUpdates/V3/aktuelleVersionDotNetFramework.txt", "4.8.0");
+                vendor.WriteZip("ArgosManagerUpdates/V3/managerUpdate.deploy", new List<ZipHelper.ZipContent> {
+                    new ZipHelper.ZipContent { fileName = "version.txt", fileContent = "1.1.0.0" },
+                    new ZipHelper.ZipContent { fileName = "de/ArgosManager.resources.dll", fileContent = "de" } });
+
+                Assert.Equal("Update 1.1.0.0 für ArgosManager wurde bei Kunde " + cfg.kundenName + " erfolgreich installiert.", Updater(cfg).performUpdateIfNecessary());
+            }
+            Assert.True(File.Exists(Path.Combine(folder, "ArgosManager", "de", "ArgosManager.resources.dll")));
+            Assert.True(File.Exists(Path.Combine(folder, "Updates", "Backup_1.0.0.02", "version.txt")));
+        }
+
         /// <summary>
         /// The collector's updater of the manager service, as ServiceFlowControl builds it.
         /// </summary>
@@ -401,6 +443,11 @@ namespace Tests
                 string full = Remember(path);
                 Directory.CreateDirectory(Path.GetDirectoryName(full));
                 File.WriteAllText(full, text, new UTF8Encoding(false));
+            }
+
+            public void WriteZip(string path, List<ZipHelper.ZipContent> entries)
+            {
+                ZipHelper.WriteZipFile(Remember(path), entries);
             }
 
             public void Delete(string path)

@@ -71,10 +71,20 @@ namespace System.ServiceProcess
             SetStatus(ServiceControllerStatus.Stopped);
         }
 
-        public void WaitForStatus(ServiceControllerStatus desiredStatus)
+        public void WaitForStatus(ServiceControllerStatus desiredStatus, TimeSpan timeout)
         {
+            DateTime end = DateTime.Now + timeout;
             while (Status != desiredStatus)
+            {
+                if (DateTime.Now > end)
+                    throw new TimeoutException("Time out has expired and the operation has not been completed.");
                 Threading.Thread.Sleep(250);
+            }
+        }
+
+        // The status is read from the table file on every access, so there is nothing to refresh.
+        public void Refresh()
+        {
         }
 
         private void SetStatus(ServiceControllerStatus status)

@@ -62,12 +62,13 @@ namespace Argos
             public static ArgosData readEncryptedConfig(string fileName)
             {
                 CryptoStream stream = null;
+                FileStream fs = null;
                 ArgosData ad = null;
 
                 try
                 {
                     XmlSerializer serializer = new XmlSerializer(typeof(ArgosData));
-                    FileStream fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
+                    fs = new FileStream(fileName, FileMode.Open, FileAccess.Read);
                     fs.Position = 0;
 
                     Rijndael rijndael = Rijndael.Create();
@@ -80,6 +81,10 @@ namespace Argos
                 catch (Exception)
                 {
                     ad = null;
+                }
+                finally
+                {
+                    if (fs != null) fs.Close();
                 }
 
                 return ad;

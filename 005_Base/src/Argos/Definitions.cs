@@ -40,7 +40,8 @@ namespace Argos
                         activated = true;
                     }
 
-                    return new DateTime(n.Year, _dueDate.Month, _dueDate.Day, dueHour, dueMinute, 0);
+                    // A 29 February falls on the 28th in a year without one.
+                    return new DateTime(n.Year, _dueDate.Month, Math.Min(_dueDate.Day, DateTime.DaysInMonth(n.Year, _dueDate.Month)), dueHour, dueMinute, 0);
                 }
                 set { _dueDate = value; }
             }

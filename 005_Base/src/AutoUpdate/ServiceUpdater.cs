@@ -16,6 +16,7 @@ namespace AutoUpdate
         private string proxyUser;
         private string proxyPassword;
         private string emailReceiver;
+        private string backupPath;
         Base.BrandingBase urls = ServerSelector.CreateCustomStringsProvider();
 
         public ServiceUpdater(string exePath, string serviceName, string servicePath,
@@ -100,8 +101,8 @@ namespace AutoUpdate
                             if(SMTP.sendTextMail(emailReceiver, subject, body))
                             {
                                 TextLog.AddMessage(200, "Benachrichtigungsmail an " + emailReceiver + " verschickt.");
-                                result = body;
                             }
+                            result = body;
                         }
                         else
                         {
@@ -110,22 +111,22 @@ namespace AutoUpdate
                             if (SMTP.sendTextMail(emailReceiver, subject, body))
                             {
                                 TextLog.AddMessage(200, "Benachrichtigungsmail an " + emailReceiver + " verschickt.");
-                                result = body;
                             }
+                            result = body;
                         }
                     }
                     else
                     {
-                        // zumindest den vorherigen Dienst wieder starten
-                        if (startUpdatee())
+                        // das Backup zurückspielen und zumindest den vorherigen Dienst wieder starten
+                        if (restoreBackup() && startUpdatee())
                         {
                             string subject = "Update fehlgeschlagen";
                             string body = "Update " + aktuelleVersion + " für " + updateeName + " wurde bei Kunde " + customerName + " nicht erfolgreich installiert. Es wurde die bereits installierte Version gestartet.";
                             if (SMTP.sendTextMail(emailReceiver, subject, body))
                             {
                                 TextLog.AddMessage(200, "Benachrichtigungsmail an " + emailReceiver + " verschickt.");
-                                result = body;
                             }
+                            result = body;
                         }
                         else
                         {
@@ -135,10 +136,22 @@ namespace AutoUpdate
                             if (SMTP.sendTextMail(emailReceiver, subject, body))
                             {
                                 TextLog.AddMessage(200, "Benachrichtigungsmail an " + emailReceiver + " verschickt.");
-                                result = body;
                             }
+                            result = body;
                         }
                     }
+                }
+                else
+                {
+                    // ohne Backup wird nicht installiert: den vorherigen Dienst wieder starten
+                    string subject = "Update fehlgeschlagen";
+                    string body = "Update " + aktuelleVersion + " für " + updateeName + " wurde bei Kunde " + customerName + " nicht installiert, da das Backup fehlgeschlagen ist. "
+                        + (startUpdatee() ? "Es wurde die bereits installierte Version gestartet." : "Die bereits installierte Version konnte auch nicht mehr gestartet werden.");
+                    if (SMTP.sendTextMail(emailReceiver, subject, body))
+                    {
+                        TextLog.AddMessage(200, "Benachrichtigungsmail an " + emailReceiver + " verschickt.");
+                    }
+                    result = body;
                 }
 
                 if (ServerSelector.GetBrandingAsByte() == 3)
@@ -341,14 +354,15 @@ namespace AutoUpdate
                     throw new Exception("Dienst ist immer noch aktiv.");
                 }
 
-                string backupPath = System.IO.Path.Combine(exePath, "Updates", "Backup_" + installedVersion.ToString());
+                backupPath = System.IO.Path.Combine(exePath, "Updates", "Backup_" + installedVersion.ToString());
 
-                // make sure we do not overwrite old backups.
+                // make sure we do not overwrite old backups: Backup_<Version>1, Backup_<Version>2, ...
+                string backupPathOhneZaehler = backupPath;
                 int cnt = 0;
 
                 while (System.IO.Directory.Exists(backupPath))
                 {
-                    backupPath = backupPath + ++cnt;
+                    backupPath = backupPathOhneZaehler + ++cnt;
                 }
 
                 TextLog.AddMessage(200, "Backup wird in Ordner \"" + backupPath + "\" angelegt");
@@ -386,6 +400,26 @@ namespace AutoUpdate
         }
 
         /// <summary>
+        /// copies the files of the last backup back into the service directory
+        /// </summary>
+        private bool restoreBackup()
+        {
+            try
+            {
+                foreach (string currFileItem in FileHelper.GetFilesInDirectory(backupPath))
+                {
+                    System.IO.File.Copy(System.IO.Path.Combine(backupPath, currFileItem), System.IO.Path.Combine(updateePath, currFileItem), true);
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                TextLog.AddMessage(1000, "Backup kann nicht zurückgespielt werden: " + ex.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
         /// this method downloads install files and overwrites installed files
         /// </summary>
         /// <param name="aktuelleVersion"></param>
@@ -411,6 +445,7 @@ namespace AutoUpdate
                         string downloadFile = System.IO.Path.Combine(downloadPath, path);
                         string updateeFile = System.IO.Path.Combine(updateePath, path);
 
+                        System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(updateeFile));
                         System.IO.File.Copy(downloadFile, updateeFile, true);
                     }
                     catch(Exception ex)
@@ -472,7 +507,7 @@ namespace AutoUpdate
                 case 1:
                     {
                         zipFileName = System.IO.Path.GetFileName(httpsParams.currentVersionZipFileUrl);
-                        Https.DownloadFile(httpsParams.currentVersionZipFileUrl, downloadSavePath, urls.httpsUser, urls.httpsPassword);
+                        Https.DownloadFile(httpsParams.currentVersionZipFileUrl, downloadSavePath, urls.httpsUser, urls.httpsPassword, proxyAddress, proxyUser, proxyPassword);
                         break;
                     }
             }

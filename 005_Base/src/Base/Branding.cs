@@ -165,9 +165,7 @@ namespace Base
             #region Collector URLs
 
             collector_ftpCurrentDotNetVersionUrl = "ftp://updates.vendor.example/V3/aktuelleVersionDotNetFramework.txt";
-            // In this profile the collector's https .NET version path places V3 before
-            // ZalteTecUpdates, unlike the other https collector paths.
-            collector_httpsCurrentDotNetVersionUrl = "https://updates.vendor.example/V3/ZalteTecUpdates/aktuelleVersionDotNetFramework.txt";
+            collector_httpsCurrentDotNetVersionUrl = "https://updates.vendor.example/ZalteTecUpdates/V3/aktuelleVersionDotNetFramework.txt";
 
             collector_ftpCurrentVersionUrl = "ftp://updates.vendor.example/V3/aktuelleVersion.txt";
             collector_ftpCurrentVersionSelectedClientsUrl = "ftp://updates.vendor.example/V3/aktuelleVersionNurAusgewaehlte.txt";

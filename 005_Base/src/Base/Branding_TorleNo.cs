@@ -58,7 +58,7 @@ namespace Base
             // The collector's ftp and https update paths do not follow one layout, so each URL has
             // to be edited on its own when files move on the server.
             collector_ftpCurrentDotNetVersionUrl = "ftp://torleno.zensavel-daldetia.example/V3/aktuelleVersionDotNetFramework.txt";
-            collector_httpsCurrentDotNetVersionUrl = "https://torleno.zensavel-daldetia.example/V3/ZalteTecUpdates/aktuelleVersionDotNetFramework.txt";
+            collector_httpsCurrentDotNetVersionUrl = "https://torleno.zensavel-daldetia.example/ZalteTecUpdates/V3/aktuelleVersionDotNetFramework.txt";
             collector_ftpCurrentVersionUrl = "ftp://torleno.zensavel-daldetia.example/V3/aktuelleVersion.txt";
             collector_ftpCurrentVersionSelectedClientsUrl = "ftp://torleno.zensavel-daldetia.example/V3/aktuelleVersionNurAusgewaehlte.txt";
             collector_ftpCurrentVersionZipFileUrl = "ftp://torleno.zensavel-daldetia.example/V3/update.deploy";

@@ -31,12 +31,14 @@ namespace Base
                 {
                     int number = -1;
                     string indexStr = file.Substring(index + 1);
-                    // A suffix that is not a number leaves number at 0 (TryParse writes 0 on
-                    // failure), so "a_b.txt" becomes "a_0.txt" and then counts up from there.
-                    int.TryParse(indexStr, out number);
+                    // A suffix that is not a number, or a negative one, stays part of the name,
+                    // so "a_b.txt" becomes "a_b_1.txt".
+                    if (!int.TryParse(indexStr, out number) || number < 0)
+                    {
+                        index = file.Length;
+                        number = 0;
+                    }
 
-                    // After TryParse, number is never -1 for non-numeric text, so this check only
-                    // skips the increment for a literal "-1" suffix.
                     if (number != -1)
                     {
                         number++;
@@ -250,11 +252,13 @@ namespace Base
             {
                 using (var fileStream = File.OpenRead(filePath))
                 {
-                    MD5 md5 = new MD5CryptoServiceProvider();
-                    byte[] fileData = md5.ComputeHash(fileStream);
-                    fileStream.Close();
-                    // Lowercase hex without dashes, 32 characters for the 16-byte MD5 hash.
-                    return BitConverter.ToString(fileData).Replace("-", "").ToLower();
+                    using (MD5 md5 = new MD5CryptoServiceProvider())
+                    {
+                        byte[] fileData = md5.ComputeHash(fileStream);
+                        fileStream.Close();
+                        // Lowercase hex without dashes, 32 characters for the 16-byte MD5 hash.
+                        return BitConverter.ToString(fileData).Replace("-", "").ToLower();
+                    }
                 }
             }
             catch (Exception e)

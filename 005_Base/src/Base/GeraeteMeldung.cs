@@ -30,7 +30,7 @@ namespace Base
 
     /// <summary>
     /// devicesList and statusLog are static, so every instance shares the same entries even with
-    /// different file names. writeLock belongs to each instance, so two instances can write at the
+    /// different file names. writeLock is static as well, so two instances never write at the
     /// same time.
     /// </summary>
     public class StatusManager
@@ -48,7 +48,7 @@ namespace Base
         private static List<GeraeteMeldung> devicesList = new List<GeraeteMeldung>();
         private static List<StatusMeldung> statusLog = new List<StatusMeldung>();
         private string statusFileName;
-        private object writeLock = new object();
+        private static object writeLock = new object();
 
         public StatusManager(string statusFileName)
         {
@@ -83,25 +83,32 @@ namespace Base
 
                 try
                 {
-                    // The shared lists are serialized without holding their locks, so a concurrent
-                    // AddMessage or AddDevice can change them during the write. Any exception is
-                    // caught and turns into false.
-                    Serialized toSerialize = new Serialized { devicesList = devicesList, statusLog = statusLog };
+                    // Copies of the shared lists are taken under their locks, so a concurrent
+                    // AddMessage or AddDevice cannot change them during the write. Any exception is
+                    // logged and turns into false.
+                    Serialized toSerialize;
+                    lock (devicesList)
+                    lock (statusLog)
+                    {
+                        toSerialize = new Serialized { devicesList = devicesList.ToList(), statusLog = statusLog.ToList() };
+                    }
 
                     XmlSerializer ser = new XmlSerializer(typeof(Serialized));
                     // FileMode.Create truncates the existing file first, so a serialize that fails
                     // can leave it partly written.
-                    FileStream stream = new FileStream(statusFileName, FileMode.Create, FileAccess.Write);
-                    ser.Serialize(stream, toSerialize);
-                    stream.Flush();
-                    stream.Close();
+                    using (FileStream stream = new FileStream(statusFileName, FileMode.Create, FileAccess.Write))
+                    {
+                        ser.Serialize(stream, toSerialize);
+                        stream.Flush();
+                        stream.Close();
+                    }
 
                     retVal = true;
                 }
-                catch (Exception)
+                catch (Exception e)
                 {
                     // kann passieren, wenn die Datei ereeits gelöscht ist
-
+                    TextLog.AddMessage(e, false);
                     retVal = false;
                 }
 
@@ -120,10 +127,12 @@ namespace Base
             try
             {
                 XmlSerializer ser = new XmlSerializer(typeof(Serialized));
-                FileStream stream = new FileStream(statusFileName, FileMode.Open, FileAccess.Read);
-                stream.Position = 0;
-                retVal = (Serialized)ser.Deserialize(stream);
-                stream.Close();
+                using (FileStream stream = new FileStream(statusFileName, FileMode.Open, FileAccess.Read))
+                {
+                    stream.Position = 0;
+                    retVal = (Serialized)ser.Deserialize(stream);
+                    stream.Close();
+                }
             }
             catch (System.IO.IOException)
             {

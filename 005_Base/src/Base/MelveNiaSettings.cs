@@ -23,7 +23,7 @@ namespace Base
             public string smtpPassword;
             public int smtpPort;
             public bool smtpSSL = true;
-            public bool smtpCheckCertificate;
+            public bool smtpCheckCertificate = true;
 
             public string proxyAddress;
             public string proxyUser;
@@ -60,6 +60,7 @@ namespace Base
         /// </summary>
         public static Exception writeSettings(string fileName, Content content)
         {
+            FileStream fStream = null;
             CryptoStream cout = null;
 
             try
@@ -67,7 +68,7 @@ namespace Base
                 XmlSerializer ser = new XmlSerializer(typeof(MelveNiaSettings.Content));
                 // FileMode.Create truncates an existing file, so a failure after this point can
                 // leave the old settings lost and the new ones incomplete.
-                FileStream fStream = new FileStream(fileName, FileMode.Create, FileAccess.Write);
+                fStream = new FileStream(fileName, FileMode.Create, FileAccess.Write);
                 Rijndael rijndael = Rijndael.Create();
                 cout = new CryptoStream(fStream, rijndael.CreateEncryptor(LicenceManager.a1B2c3D4e5F6g7H7, LicenceManager.a1B2c3D4e5F6g7H8), CryptoStreamMode.Write);
 
@@ -87,6 +88,12 @@ namespace Base
             {
                 TextLog.AddMessage(exc, false);
                 return exc;
+            }
+            finally
+            {
+                // Closed here as well so the file handle is released when serialization or
+                // encryption throws.
+                if (fStream != null) fStream.Close();
             }
         }
 

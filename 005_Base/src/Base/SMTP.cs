@@ -56,7 +56,7 @@ namespace Base
                     foreach (string str in attachmentFileNames.Split(separator, StringSplitOptions.RemoveEmptyEntries))
                     {
                         token = new CancellationToken();
-                        builder.Attachments.Add(str, token);
+                        builder.Attachments.Add(str.Trim(), token);
                     }
                     foreach (MimeEntity entity in builder.Attachments)
                     {
@@ -70,7 +70,7 @@ namespace Base
                 if (isBodyHtml)
                 {
                     builder.HtmlBody = message;
-                    foreach (LinkedResource resource in linkedResources)
+                    foreach (LinkedResource resource in linkedResources.Where(r => r != null))
                     {
                         string contentId = resource.ContentId;
                         Stream contentStream = resource.ContentStream;
@@ -184,7 +184,10 @@ namespace Base
                     }
                     message2.AlternateViews.Add(item);
                 }
-                new System.Net.Mail.SmtpClient(host, port) { Credentials = new NetworkCredential(user, password), EnableSsl = smtpSSL }.Send(message2);
+                using (System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(host, port) { Credentials = new NetworkCredential(user, password), EnableSsl = smtpSSL })
+                {
+                    client.Send(message2);
+                }
             }
             catch (System.Net.Mail.SmtpException exception2)
             {

@@ -22,12 +22,15 @@ namespace Base
         {
             try
             {
-                Process process = new Process {
-                    StartInfo = { FileName = "sc.exe", Arguments = "create " + quoteArgument(serviceName) + " binpath= " + quoteArgument(executablePath) + " DisplayName= " + quoteArgument(displayName) + " start= delayed-auto", CreateNoWindow = true }
-                };
-                process.Start();
-                process.WaitForExit(0x7530);
-                return true;
+                // The binary path is registered with quotes of its own (\" inside the argument), so a
+                // path with spaces is not split by the service control manager.
+                using (Process process = new Process {
+                    StartInfo = { FileName = "sc.exe", Arguments = "create " + quoteArgument(serviceName) + " binpath= \"\\\"" + (executablePath ?? string.Empty).Replace("\"", string.Empty) + "\\\"\" DisplayName= " + quoteArgument(displayName) + " start= delayed-auto", CreateNoWindow = true }
+                })
+                {
+                    process.Start();
+                    return process.WaitForExit(0x7530) && process.ExitCode == 0;
+                }
             }
             catch (Exception exception)
             {
@@ -40,7 +43,8 @@ namespace Base
         {
             try
             {
-                return isRunning(new ServiceController(serviceName));
+                using (ServiceController service = new ServiceController(serviceName))
+                    return isRunning(service);
             }
             catch (Exception exception)
             {
@@ -70,7 +74,8 @@ namespace Base
         {
             try
             {
-                return isStopped(new ServiceController(serviceName));
+                using (ServiceController service = new ServiceController(serviceName))
+                    return isStopped(service);
             }
             catch (Exception exception)
             {
@@ -100,7 +105,8 @@ namespace Base
         {
             try
             {
-                return start(new ServiceController(serviceName));
+                using (ServiceController service = new ServiceController(serviceName))
+                    return start(service);
             }
             catch (Exception exception)
             {
@@ -118,7 +124,7 @@ namespace Base
                 {
                     service.Start();
                 }
-                service.WaitForStatus(ServiceControllerStatus.Running);
+                service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(0x7530));
             }
             catch (Exception exception)
             {
@@ -136,7 +142,8 @@ namespace Base
         {
             try
             {
-                return stop(new ServiceController(serviceName));
+                using (ServiceController service = new ServiceController(serviceName))
+                    return stop(service);
             }
             catch (Exception exception)
             {
@@ -154,7 +161,7 @@ namespace Base
                 {
                     service.Stop();
                 }
-                service.WaitForStatus(ServiceControllerStatus.Stopped);
+                service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(0x7530));
             }
             catch (Exception exception)
             {
@@ -179,18 +186,20 @@ namespace Base
                 }
                 for (int i = 0; i < 10; i++)
                 {
+                    service.Refresh();
                     if (!isRunning(service))
                     {
                         break;
                     }
                     Thread.Sleep(0x3e8);
                 }
-                Process process = new Process {
+                using (Process process = new Process {
                     StartInfo = { FileName = "sc.exe", Arguments = "delete " + quoteArgument(serviceName), CreateNoWindow = true }
-                };
-                process.Start();
-                process.WaitForExit(0x7530);
-                return true;
+                })
+                {
+                    process.Start();
+                    return process.WaitForExit(0x7530) && process.ExitCode == 0;
+                }
             }
             catch (Exception exception)
             {

@@ -114,6 +114,11 @@ namespace Eos
                 p.isInPlace = this.isInPlace;
                 p.isConnected = this.isConnected;
                 p.allowErrorMailTotalPrintedPages = this.allowErrorMailTotalPrintedPages;
+                p.combinedMailAddress = this.combinedMailAddress;
+                p.usesTonerMailAddress = this.usesTonerMailAddress;
+                p.usesErrorMailAddress = this.usesErrorMailAddress;
+                p.usesOptionalMailAddress = this.usesOptionalMailAddress;
+                p.fastInterval = this.fastInterval;
 
                 if (printerType != null)
                     p.printerType = printerType.deepCopy();
@@ -147,7 +152,7 @@ namespace Eos
                 }
                 else
                 {
-                    this.printerType = null;
+                    this.printerType = p.printerType != null ? p.printerType.deepCopy() : null;
                 }
             }
             catch (Exception)

@@ -31,14 +31,14 @@ namespace Base.Helpers
         }
 
         /// <summary>
-        /// Decides what a lone dot means in a string of digits and dots only. "1.234" is a
-        /// thousands separator, "1.5" and "1.25" are decimal, "12345.678" falls back to OhnePunkt,
-        /// and "1.2.3" with several dots is thousands.
+        /// Decides what a lone dot means in a string of digits and dots only, with an optional
+        /// leading minus. "1.234" is a thousands separator, "1.5" and "1.25" are decimal,
+        /// "0.123" and "12345.678" fall back to OhnePunkt, and "1.2.3" with several dots is thousands.
         /// </summary>
         private static PunktTyp InterpretDecimalDot(string input)
         {
             // regex prüfung
-            if (!Regex.IsMatch(input, @"^[\d\.]+$"))
+            if (!Regex.IsMatch(input, @"^-?[\d\.]+$"))
                 return PunktTyp.KeineZahl;
 
             var punkte = input.Split('.');
@@ -46,11 +46,11 @@ namespace Base.Helpers
                 return PunktTyp.OhnePunkt;
             if (punkte.Length > 2)
                 return PunktTyp.Tausendertrennzeichen;
-            var front = punkte[0];
+            var front = punkte[0].TrimStart('-');
             var back = punkte[1];
             // A three-digit tail after a front of up to three digits is read as thousands, so
-            // "1.234" means 1234, not 1.234.
-            if (back.Length == 3 && front.Length <= 3)
+            // "1.234" means 1234, not 1.234; a front of zero ("0.123") is no thousands group.
+            if (back.Length == 3 && front.Length <= 3 && front.TrimStart('0') != "")
                 return PunktTyp.Tausendertrennzeichen;
             if (back.Length <= 2)
                 return PunktTyp.Dezimaltrennzeichen;
@@ -120,11 +120,11 @@ namespace Base.Helpers
                                             return numberDouble;
                                         }
                                         break;
-                                    // Parsed with de-DE, where a dot is a group separator, so
-                                    // "12345.678" gives 12345678.
+                                    // The dot is no thousands separator here, so it is read as
+                                    // the decimal mark: "12345.678" gives 12345.678.
                                     case PunktTyp.OhnePunkt:
                                         // Zahl ohne Punkt lesen
-                                        if (double.TryParse(input, NumberStyles.Number, new CultureInfo("de-DE"), out numberDouble))
+                                        if (double.TryParse(input, NumberStyles.Number, new CultureInfo("en-US"), out numberDouble))
                                         {
                                             return numberDouble;
                                         }
