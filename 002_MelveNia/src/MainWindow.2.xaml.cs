@@ -318,7 +318,10 @@ namespace MelveNia
             openFileDialog.Filter = "IP-Datei (*.ip)|*.ip";
             if (openFileDialog.ShowDialog() == true)
             {
-                vm.ReadRanges(openFileDialog.FileName);
+                if (!vm.ReadRanges(openFileDialog.FileName))
+                {
+                    MessageBox.Show("IP-Datei konnte nicht gelesen werden.");
+                }
             }
         }
 
@@ -593,6 +596,8 @@ namespace MelveNia
             {
                 if (e.Result != null)
                 {
+                    vm.isBusy = false;
+                    SpeichernBtn.IsEnabled = !vm.isBusy;
                     MessageBox.Show("Fehler: " + e.Result?.ToString());
                 }
                 if (!allowSaving)
@@ -605,7 +610,7 @@ namespace MelveNia
             // run
             vm.isBusy = true;
             // Disabled during the run so a second click cannot start overlapping saves; re-enabled
-            // at the end of DoWork.
+            // at the end of DoWork, or in RunWorkerCompleted when DoWork failed.
             SpeichernBtn.IsEnabled = !vm.isBusy;
             saveSettingsBgw.RunWorkerAsync();
         }
@@ -655,8 +660,8 @@ namespace MelveNia
             bool uploadSucceeded = false;
             do
             {
-                // Checks every 500 ms for up to about 10 seconds; any existing marker file counts
-                // as success.
+                // Checks every 500 ms for up to about 10 seconds; like in TestDownloads, a marker
+                // counts only if its timestamp is less than 5 minutes before the test started.
                 System.Threading.Thread.Sleep(500);
                 if (bgw.CancellationPending)
                 {
@@ -664,8 +669,12 @@ namespace MelveNia
                 }
                 if (File.Exists(uploadSuccessfulFileName))
                 {
-                    uploadSucceeded = true;
-                    break;
+                    DateTime readMsg;
+                    if (DateTime.TryParse(File.ReadAllText(uploadSuccessfulFileName), out readMsg) && (started - readMsg).TotalMinutes < 5)
+                    {
+                        uploadSucceeded = true;
+                        break;
+                    }
                 }
             } while ((DateTime.Now - started).TotalSeconds <= 10);
 

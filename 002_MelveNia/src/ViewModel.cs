@@ -170,10 +170,11 @@ namespace MelveNia
         public bool SaveRanges(string fileName)
         {
             var success = true;
+            System.IO.FileStream fileStream = null;
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(List<IpRangeItemView>));
-                System.IO.FileStream fileStream = new System.IO.FileStream(fileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+                fileStream = new System.IO.FileStream(fileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 var aes = System.Security.Cryptography.Rijndael.Create();
                 var cs = new System.Security.Cryptography.CryptoStream(fileStream,
                     aes.CreateEncryptor(Base.LicenceManager.a1B2c3D4e5F6g7H7, Base.LicenceManager.a1B2c3D4e5F6g7H8),
@@ -190,14 +191,19 @@ namespace MelveNia
             {
                 success = false;
             }
+            finally
+            {
+                if (fileStream != null) fileStream.Close();
+            }
             return success;
         }
-        public void ReadRanges(string fileName)
+        public bool ReadRanges(string fileName)
         {
+            System.IO.FileStream fileStream = null;
             try
             {
                 XmlSerializer deSerializer = new XmlSerializer(typeof(List<IpRangeItemView>));
-                System.IO.FileStream fileStream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read) { Position = 0 };
+                fileStream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read) { Position = 0 };
                 var aes = System.Security.Cryptography.Rijndael.Create();
                 var cs = new System.Security.Cryptography.CryptoStream(fileStream,
                     aes.CreateDecryptor(Base.LicenceManager.a1B2c3D4e5F6g7H7, Base.LicenceManager.a1B2c3D4e5F6g7H8),
@@ -220,10 +226,17 @@ namespace MelveNia
             }
             catch (System.IO.IOException)
             {
+                return false;
             }
             catch (Exception)
             {
+                return false;
             }
+            finally
+            {
+                if (fileStream != null) fileStream.Close();
+            }
+            return true;
         }
     }
 }
