@@ -123,6 +123,11 @@ namespace Tests
             Assert.Equal("Office Printer 500, Nicht auslesbar", device.aliasQueryText);
             Assert.Equal(1, device.datenAbfrage);
             Assert.Equal("Allgemein", manager.getMibDevice("H", "Allgemein").name);
+            // A hit of the <UND> or quoted stage is the caller's own copy, not the loaded definition.
+            foreach (string[] values in new[] { new[] { "Office Printer 400", "Engine 7" }, new[] { "Printer 400" } })
+                manager.getMibDeviceUeberAlias(values.Select(v => new SnmpQueryResult { value = v }).ToList()).mibValuesArray.Add(new MibValue());
+            Assert.Empty(manager.getMibDevice("H", "Und").mibValuesArray);
+            Assert.Empty(manager.getMibDevice("H", "Zitat").mibValuesArray);
         }
 
         [Fact]

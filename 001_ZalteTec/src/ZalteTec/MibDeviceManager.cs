@@ -110,7 +110,7 @@ namespace ZalteTec
         /// </summary>
         public MibDevice getMibDevice(string hersteller, string geraeteTyp)
         {
-            lock (mibDevicesList)
+            lock (mibDevicesListLock)
             {
                 var deviceMib = mibDevicesList.FirstOrDefault(m => m.hersteller == hersteller && m.name == geraeteTyp);
                 if (deviceMib != null)
@@ -346,7 +346,7 @@ namespace ZalteTec
         /// </summary>
         public MibDevice getMibDeviceUeberAlias(List<SnmpQueryResult> aliasQueryResults)
         {
-            lock (mibDevicesList)
+            lock (mibDevicesListLock)
             {
                 var deviceMibsMitOperatorImAlias = mibDevicesList.Where(d => d.snmpResponseSearchStr.Contains("<UND>"));
                 MibDevice deviceMib = getMibDeviceByAliasAusOperatorMibs(aliasQueryResults, deviceMibsMitOperatorImAlias);
@@ -406,7 +406,7 @@ namespace ZalteTec
                     var searchTerm = trimmed.Substring(1, trimmed.Length - 2);
                     if (!string.IsNullOrWhiteSpace(searchTerm) &&
                         aliasQueryResult.Trim().Contains(searchTerm))
-                        return deviceMib;
+                        return deviceMib.getDeepCopy();
                 }
             }
             return null;
@@ -423,7 +423,7 @@ namespace ZalteTec
                 string[] searchSplit = deviceMib.snmpResponseSearchStr.Split(new string[] { "<UND>" }, StringSplitOptions.RemoveEmptyEntries);
 
                 if (string.Equals(StringHelper.appendWithSeparator(string.Empty, searchSplit.Select(t => t.Trim()), "<UND>"), aliasquery))
-                    return deviceMib;
+                    return deviceMib.getDeepCopy();
             }
 
             return null;

@@ -153,9 +153,10 @@ namespace ZalteTec
 				{
 					if ((fi != null) && (fi.LastWriteTimeUtc > configFileTimeStamp))
 					{
-						configSettings = MelveNiaSettings.readSettings(argosConfigFileName);
-						if (configSettings.exception == null)
+						var configResult = MelveNiaSettings.readSettings(argosConfigFileName);
+						if (configResult.exception == null)
 						{
+							configSettings = configResult;
 							mibManager.Initialize(configSettings);
 
 							uploadManager.SetConfigFile(configSettings);
@@ -187,15 +188,14 @@ namespace ZalteTec
 							TextLog.AddMessage(100, "Konfiguration erfolgreich eingelesen", false);
 							statusManager.AddMessage("Konfiguration erfolgreich eingelesen", true);
 							
+							//Nun Heartbeat starten, jeden Tag einmal.
+							//Im Anschluss werden dann die anderen Timer gestartet.
+							sendHeartbeatTimer.Change(1 * 1000, oncePerDayIntervalInSeconds * 1000);
 						} else
 						{
-							TextLog.AddMessage(configSettings.exception, "startupSequence - Settings.Read", false);
+							TextLog.AddMessage(configResult.exception, "startupSequence - Settings.Read", false);
 							statusManager.AddMessage("Fehler beim Lesen der Konfiguration (s. Log)", true);
 						}
-
-						//Nun Heartbeat starten, jeden Tag einmal.
-						//Im Anschluss werden dann die anderen Timer gestartet.
-						sendHeartbeatTimer.Change(1 * 1000, oncePerDayIntervalInSeconds * 1000);
 					}
 				}
 				catch (Exception exc)
