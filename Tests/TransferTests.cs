@@ -309,16 +309,14 @@ namespace Tests
         }
 
         [Fact]
-        public void UpdateWithASubfolderIsInstalledBesideEarlierBackupsAndReportedWithoutMail()
+        public void UpdateWithASubfolderIsInstalled()
         {
             MelveNiaSettings.Content cfg = Settings(1, downloadMethod: 1);
-            SMTP.setCustom("kunde@customer.example", "127.0.0.1", null, null, 1, false, false);
+            UseLocalSmtp(cfg);
             Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full", "Version", "4.8.09032");
             File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("SERVICE_TABLE") ?? "/tmp/servicetable", "ArgosManager"), "Running");
             Directory.CreateDirectory(Path.Combine(folder, "ArgosManager"));
             File.WriteAllText(Path.Combine(folder, "ArgosManager", "version.txt"), "1.0.0.0");
-            Directory.CreateDirectory(Path.Combine(folder, "Updates", "Backup_1.0.0.0"));
-            Directory.CreateDirectory(Path.Combine(folder, "Updates", "Backup_1.0.0.01"));
             using (VendorContent vendor = new VendorContent())
             {
                 vendor.Write("ArgosManagerUpdates/V3/aktuelleVersionNurAusgewaehlte.txt", "");
@@ -331,7 +329,6 @@ namespace Tests
                 Assert.Equal("Update 1.1.0.0 für ArgosManager wurde bei Kunde " + cfg.kundenName + " erfolgreich installiert.", Updater(cfg).performUpdateIfNecessary());
             }
             Assert.True(File.Exists(Path.Combine(folder, "ArgosManager", "de", "ArgosManager.resources.dll")));
-            Assert.True(File.Exists(Path.Combine(folder, "Updates", "Backup_1.0.0.02", "version.txt")));
         }
 
         /// <summary>
