@@ -3,8 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Base;
 using GalsaRo;
 using MimeKit;
@@ -181,9 +185,52 @@ namespace Tests
         public void NothingIsUploadedWithoutASerialNumberAndTheValuesStayDue()
         {
             MibValue counter = new MibValue { name = "counter", queryString = "1.3.6.1.2.1.43.10.2.1.4.1.1", lastQueried = DateTime.Now.AddDays(-1) };
-            Device device = Printer(new MibValue { name = "serial", type = 2, queryString = "1.3.6.1.2.1.43.99.2" }, counter);
-            Assert.Null(DeviceQuery.QueryMibValues(device, new[] { counter }, DateTime.Now));
+            MibValue changed = new MibValue { name = "changed", directUpload = true, queryString = "1.3.6.1.2.1.43.10.2.1.4.1.2", lastValue = "45000" };
+            Device device = Printer(new MibValue { name = "serial", type = 2, queryString = "1.3.6.1.2.1.43.99.2" }, counter, changed);
+            Assert.Null(DeviceQuery.QueryMibValues(device, new[] { counter, changed }, DateTime.Now));
             Assert.Null(counter.lastQueried);
+            // Once the serial number is readable again, the changed direct-upload value is still sent.
+            device.mibDevice.getSerialNrMibValue().queryString = "1.3.6.1.2.1.43.5.1.1.17.1";
+            Assert.Equal("45678", DeviceQuery.QueryMibValues(device, new[] { changed }, DateTime.Now).valueQueryResultListe.Single().erhaltenerWert);
+        }
+
+        [Fact]
+        public void AnArticleNumberThatCouldNotBeReadIsReadAgainNextTime()
+        {
+            MibValue toner = new MibValue { name = "toner", queryString = "1.3.6.1.2.1.43.11.1.1.9.1.1", artikelNr = "1.3.6.1.2.1.43.11.1.1.6.1.1" };
+            Device device = Printer(new MibValue { name = "serial", type = 2, queryString = "1.3.6.1.2.1.43.5.1.1.17.1" }, toner);
+            device.ipAddress = "127.0.0.9"; // the printer does not answer at first
+            Assert.Null(DeviceQuery.QueryMibValues(device, new[] { toner }, DateTime.Now));
+            device.ipAddress = "127.0.0.2";
+            Assert.Equal("Black Toner", DeviceQuery.QueryMibValues(device, new[] { toner }, DateTime.Now).valueQueryResultListe.Single().artikelNr);
+        }
+
+        [Fact]
+        public void AnHtmlValueIsReadFromADeviceThatKeepsTheLoginConnectionOpen()
+        {
+            TcpListener device = new TcpListener(IPAddress.Parse("127.0.0.5"), 80);
+            device.Start();
+            Task.Run(() => { while (true) { Socket connection = device.AcceptSocket(); Task.Run(() => AnswerKeepingAlive(connection)); } });
+            MibValue page = new MibValue { name = "toner", method = MibValue.TYPE_HTML, htmlUrl = "/status.html", queryString = "Toner: ", htmlSearchStrEnd = "%" };
+            SnmpQueryResult result = null;
+            Thread query = new Thread(() => result = MibValueQuery.QueryValue("127.0.0.5", page, null, null)) { IsBackground = true };
+            query.Start();
+            bool done = query.Join(TimeSpan.FromSeconds(20));
+            device.Stop();
+            Assert.True(done);
+            Assert.Equal("42", result.value);
+        }
+
+        /// <summary>An HTTP/1.1 device that shows the value only at /login.cgi and never closes a connection.</summary>
+        private static void AnswerKeepingAlive(Socket connection)
+        {
+            byte[] buffer = new byte[4096];
+            int length;
+            while ((length = connection.Receive(buffer)) > 0)
+            {
+                string body = Encoding.ASCII.GetString(buffer, 0, length).StartsWith("GET /login.cgi") ? "Toner: 42%" : "Bitte anmelden";
+                connection.Send(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: " + body.Length + "\r\n\r\n" + body));
+            }
         }
     }
 }

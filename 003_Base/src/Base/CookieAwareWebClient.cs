@@ -25,7 +25,7 @@ namespace Base
             }
             catch (Exception)
             {
-
+                throw;
             }
             return request;
         }

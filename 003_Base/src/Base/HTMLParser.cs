@@ -98,8 +98,8 @@ namespace Base
                 int startPos = beginStart + searchStr.Length;
                 string subString = s.Substring(startPos);
                 int endPos = subString.IndexOf(searchStrEnd);
-                // If the end marker is missing or at position 0, the rest of the page is returned.
-                if (endPos > 0)
+                // If the end marker is empty or missing, the rest of the page is returned.
+                if (searchStrEnd.Length > 0 && endPos >= 0)
                     subString = subString.Remove(endPos);
                 sqp.value = subString;
             }
@@ -117,7 +117,7 @@ namespace Base
             try
             {
                 HttpWebRequest client;
-                client = (HttpWebRequest)WebRequest.Create(baseUrl + page);
+                client = (HttpWebRequest)WebRequest.Create(new Uri(new Uri(baseUrl), page));
                 client.Accept = "image/gif, image/jpeg, image/pjpeg, application/x-ms-application, application/vnd.ms-xpsdocument, application/xaml+xml, application/x-ms-xbap, application/x-shockwave-flash, application/vnd.ms-excel, application/vnd.ms-powerpoint, application/msword, */*";
                 client.UserAgent = "Mozilla/4.0 (compatible; MSIE 8.0; Windows NT 6.0; Trident/4.0; SLCC1; .NET CLR 2.0.50727; OfficeLiveConnector.1.3; OfficeLivePatch.0.0; .NET CLR 3.5.30729; .NET CLR 3.0.30618));Accept-Language:de";
                 client.Headers.Add("Accept-Language:de-DE");
@@ -133,9 +133,12 @@ namespace Base
                     Cookie c = new Cookie(cookieName, cookieValue);
                     client.CookieContainer.Add(new Uri(baseUrl), c);
                 }
-                StreamReader sr = new StreamReader(client.GetResponse().GetResponseStream());
-                string ret = sr.ReadToEnd().Trim(); ;
-                return ret;
+                using (WebResponse response = client.GetResponse())
+                using (StreamReader sr = new StreamReader(response.GetResponseStream()))
+                {
+                    string ret = sr.ReadToEnd().Trim(); ;
+                    return ret;
+                }
             }
             catch (Exception ex)
             {
@@ -159,13 +162,15 @@ namespace Base
                 int bytesRec = 0;
                 string result = "";
                 byte[] recv = new byte[256];
-                // Reads until the server closes the connection; bytes are read as ASCII.
+                // Reads until the server closes the connection or sends nothing for 5 seconds (a
+                // connection kept alive); bytes are read as ASCII.
                 do
                 {
-                    bytesRec = s.Receive(recv, recv.Length, SocketFlags.None);
+                    bytesRec = s.Poll(5000000, SelectMode.SelectRead) ? s.Receive(recv, recv.Length, SocketFlags.None) : 0;
                     result += Encoding.ASCII.GetString(recv, 0, bytesRec);
                 }
                 while (bytesRec > 0);
+                s.Close();
                 return result.ToString();
             }
             catch (Exception ex)

@@ -331,8 +331,8 @@ namespace Base
                 }
                 catch (Exception)
                 {
-                    varType = "Abfragefehler";
-                    varString = "Nicht auslesbar";
+                    qr.type = "Abfragefehler";
+                    qr.value = "Nicht auslesbar";
                     numErrors++;
                     if (numErrors >= 5)
                         break;

@@ -51,11 +51,12 @@ namespace GalsaRo
                 mibValue.numQueries++;
                 SnmpQueryResult sqr = MibValueQuery.QueryValue(device.ipAddress, mibValue, dataAccess, device.snmpAuth);
                 // An article number that looks like an OID is replaced by the value read from that
-                // OID, so it is read only once.
+                // OID once the read succeeds, so it is read until then.
                 if (mibValue.artikelNr != null && (mibValue.artikelNr.StartsWith(SnmpBase.SNMP_OID_START) || mibValue.artikelNr.StartsWith("." + SnmpBase.SNMP_OID_START)))
                 {
                     SnmpQueryResult result = SNMP_sharp.GetValue(device.ipAddress, mibValue.artikelNr, dataAccess, device.snmpAuth);
-                    mibValue.artikelNr = result.value;
+                    if (result.exception == null)
+                        mibValue.artikelNr = result.value;
                 }
                 bool valueQueryOK = true;
                 string errorMessage = string.Empty;
@@ -86,7 +87,7 @@ namespace GalsaRo
             {
                 string serialNr = MibDeviceQuery.QuerySerialNr(device.ipAddress, device.mibDevice.getSerialNrMibValue(), dataAccess, device.snmpAuth);
                 // Without a serial number nothing is uploaded and all queried values become due
-                // again next time.
+                // again next time; a direct-upload value that was to be sent counts as changed then.
                 if (string.IsNullOrWhiteSpace(serialNr))
                     deviceQueryOK = false;
                 if (deviceQueryOK)
@@ -96,6 +97,8 @@ namespace GalsaRo
                     foreach (MibValue mibValue in abzufragendeGeraetewerte)
                     {
                         mibValue.lastQueried = null;
+                        if (deviceValues.Any(v => v.wertName == mibValue.name))
+                            mibValue.lastValue = null;
                     }
                 }
             }
