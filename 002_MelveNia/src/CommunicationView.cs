@@ -249,6 +249,7 @@ namespace MelveNia
             _curUploadMethod = (byte)Base.Definitions.UploadMethod.Email;
             _curMailType = (int)MailType.standard;
             _smtpSSL = true;
+            _smtpCheckCertificate = true;
             _allowExeUpdates = true;
             _allowMibUpdates = true;
             _curDownloadMethod = (byte)Base.Definitions.DownloadMethod.Https;
