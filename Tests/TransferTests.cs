@@ -314,7 +314,8 @@ namespace Tests
             MelveNiaSettings.Content cfg = Settings(1, downloadMethod: 1);
             UseLocalSmtp(cfg);
             Microsoft.Win32.Registry.SetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full", "Version", "4.8.09032");
-            File.WriteAllText(Path.Combine(Environment.GetEnvironmentVariable("SERVICE_TABLE") ?? "/tmp/servicetable", "ArgosManager"), "Running");
+            string table = Directory.CreateDirectory(Environment.GetEnvironmentVariable("SERVICE_TABLE") ?? "/tmp/servicetable").FullName;
+            File.WriteAllText(Path.Combine(table, "ArgosManager"), "Running");
             Directory.CreateDirectory(Path.Combine(folder, "ArgosManager"));
             File.WriteAllText(Path.Combine(folder, "ArgosManager", "version.txt"), "1.0.0.0");
             using (VendorContent vendor = new VendorContent())
