@@ -45,7 +45,7 @@ namespace Base
                     baseUrl = baseUrl.Remove(indexOfEnd);
                 host = baseUrl;
                 if (httpExists) baseUrl = "http://" + baseUrl;
-                string s = w.DownloadString(baseUrl); //damit gesetzt wird
+                w.DownloadString(baseUrl); //damit gesetzt wird
             }
             catch (Exception)
             {
@@ -136,8 +136,7 @@ namespace Base
                 using (WebResponse response = client.GetResponse())
                 using (StreamReader sr = new StreamReader(response.GetResponseStream()))
                 {
-                    string ret = sr.ReadToEnd().Trim(); ;
-                    return ret;
+                    return sr.ReadToEnd().Trim();
                 }
             }
             catch (Exception ex)
@@ -171,7 +170,7 @@ namespace Base
                 }
                 while (bytesRec > 0);
                 s.Close();
-                return result.ToString();
+                return result;
             }
             catch (Exception ex)
             {

@@ -16,8 +16,8 @@ namespace Base
             try
             {
                 Ping p = new Ping();
-                byte[] ping = new byte[32];
-                PingReply reply = p.Send(ipAddressOrHostName, timeOut, ping);
+                byte[] buffer = new byte[32];
+                PingReply reply = p.Send(ipAddressOrHostName, timeOut, buffer);
                 return reply.Status == IPStatus.Success;
             }
             catch (Exception)
@@ -33,9 +33,9 @@ namespace Base
         {
             var tcs = new TaskCompletionSource<PingReply>();
             Ping ping = new Ping();
-            ping.PingCompleted += (obj, sender) =>
+            ping.PingCompleted += (sender, e) =>
             {
-                tcs.SetResult(sender.Reply);
+                tcs.SetResult(e.Reply);
             };
             ping.SendAsync(address, timeout, new object());
             return tcs.Task;

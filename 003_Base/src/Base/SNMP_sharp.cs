@@ -114,7 +114,6 @@ namespace Base
                 int zweitVorletzteZahl = getZweitVorletzteZahlInOid(oid);
                 string oidVar = oid;
                 int numErrors = 0;
-                DateTime startQuery = DateTime.Now;
                 string varString = null;
                 try
                 {
@@ -187,7 +186,6 @@ namespace Base
                 int zweitVorletzteZahl = getZweitVorletzteZahlInOid(oid);
                 string oidVar = oid;
                 int numErrors = 0;
-                DateTime startQuery = DateTime.Now;
                 string varString = null;
                 try
                 {

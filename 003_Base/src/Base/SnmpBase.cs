@@ -68,19 +68,19 @@ namespace Base
         public static int getZweitVorletzteZahlInOid(string oid)
         {
             int fromidx = oid.LastIndexOf('.');
-            string _oid = oid.Substring(0, fromidx);
-            fromidx = _oid.LastIndexOf('.');
-            string _oi = _oid.Substring(0, fromidx);
-            fromidx = _oi.LastIndexOf('.');
-            return int.Parse(_oi.Substring(fromidx + 1));
+            string withoutLast = oid.Substring(0, fromidx);
+            fromidx = withoutLast.LastIndexOf('.');
+            string withoutLastTwo = withoutLast.Substring(0, fromidx);
+            fromidx = withoutLastTwo.LastIndexOf('.');
+            return int.Parse(withoutLastTwo.Substring(fromidx + 1));
         }
 
         public static int getVorletzteZahlInOid(string oid)
         {
             int fromidx = oid.LastIndexOf('.');
-            string _oid = oid.Substring(0, fromidx);
-            fromidx = _oid.LastIndexOf('.');
-            return int.Parse(_oid.Substring(fromidx + 1));
+            string withoutLast = oid.Substring(0, fromidx);
+            fromidx = withoutLast.LastIndexOf('.');
+            return int.Parse(withoutLast.Substring(fromidx + 1));
         }
 
         protected static string getDecodedString(Variable result)

@@ -11,8 +11,8 @@ namespace GalsaRo
         {
             switch(datenAbfrage)
             {
-                case 0: return new SnmpV1();
-                case 1: return new SnmpV3();
+                case (byte)Base.Definitions.DatenAbfrage.SnmpV1: return new SnmpV1();
+                case (byte)Base.Definitions.DatenAbfrage.SnmpV3: return new SnmpV3();
                 default: throw new NotImplementedException();
             }
         }

@@ -12,9 +12,7 @@ namespace GalsaRo {
         public static SnmpQueryResult QueryValue( string ipAddress, MibValue mibValue, IDataAccess dataAccess, SnmpAuth snmpAuth ) {
             SnmpQueryResult result = new SnmpQueryResult();
             try {
-                byte type = mibValue.method;
-
-                switch ( type ) {
+                switch ( mibValue.method ) {
                     case MibValue.TYPE_SNMP_GET_V1:
                         result = SNMP_sharp.GetValue( ipAddress, mibValue.queryString, dataAccess, snmpAuth );
                         break;
@@ -26,16 +24,16 @@ namespace GalsaRo {
                         break;
                     case MibValue.TYPE_HTML: {
                             string quellTextUrl = "http://" + ipAddress + mibValue.htmlUrl;
-                            string proxyIp = null;
-                            string proxyPort = null;
-                            result = HTMLParser.getValue( quellTextUrl, proxyIp, proxyPort, mibValue.queryString, mibValue.htmlSearchStrEnd );
+                            string userName = null;
+                            string password = null;
+                            result = HTMLParser.getValue( quellTextUrl, userName, password, mibValue.queryString, mibValue.htmlSearchStrEnd );
                             break;
                         }
                     case MibValue.TYPE_HTML_WITH_FORM: {
                             string quellTextUrl = "http://" + ipAddress + mibValue.htmlUrl;
-                            string proxyIp = null;
-                            string proxyPort = null;
-                            result = HTMLParser.getValue( quellTextUrl, proxyIp, proxyPort, mibValue.queryString, mibValue.htmlSearchStrEnd );
+                            string userName = null;
+                            string password = null;
+                            result = HTMLParser.getValue( quellTextUrl, userName, password, mibValue.queryString, mibValue.htmlSearchStrEnd );
                             break;
                         }
                     // Sums a column of a table. First every row of the subtree under queryString
@@ -43,15 +41,15 @@ namespace GalsaRo {
                     // whose value equals searchStr1 exactly. The last number of each matching OID
                     // is then appended to searchStr2 to form the OID that gets summed.
                     case MibValue.TYPE_SUM_LIKE_OIDS: {
-                            string searchOidWithOidValue = mibValue.searchStr1;
+                            string rowValueFilter = mibValue.searchStr1;
                             string sumOid = mibValue.searchStr2;
 
                             List<int> oidEnds = new List<int>();
                             foreach ( SnmpQueryWithOid sItem in SNMP_sharp.GetValuesAndOidsFromSubtree( ipAddress, mibValue.queryString, dataAccess, snmpAuth ) ) {
-                                if ( string.IsNullOrWhiteSpace( searchOidWithOidValue ) ) {
+                                if ( string.IsNullOrWhiteSpace( rowValueFilter ) ) {
                                     oidEnds.Add( SnmpBase.getLetzteZahlInOid( sItem.oid ) );
                                 }
-                                else if ( sItem.value == searchOidWithOidValue ) {
+                                else if ( sItem.value == rowValueFilter ) {
                                     oidEnds.Add( SnmpBase.getLetzteZahlInOid( sItem.oid ) );
                                 }
                             }
@@ -122,11 +120,11 @@ namespace GalsaRo {
                     // first match wins.
                     case MibValue.TYPE_FIND_OID: {
                             string searchOidWithValue = mibValue.searchStr1;
-                            string searchRestOid = mibValue.searchStr2;
+                            string searchText = mibValue.searchStr2;
 
                             int foundEndZahl = -1;
                             foreach ( SnmpQueryWithOid sItem in SNMP_sharp.GetValuesAndOidsFromSubtree( ipAddress, searchOidWithValue, dataAccess, snmpAuth ) ) {
-                                if ( sItem.value.Contains( searchRestOid ) ) {
+                                if ( sItem.value.Contains( searchText ) ) {
                                     foundEndZahl = SnmpBase.getLetzteZahlInOid( sItem.oid );
                                     break;
                                 }
@@ -177,17 +175,17 @@ namespace GalsaRo {
                                 }
 
                                 bool isFloat = true;
-                                float result2 = 0;
+                                float parsedValue = 0;
                                 try {
                                     // float.Parse uses the current culture, so the decimal
                                     // separator depends on the machine's settings.
-                                    result2 = float.Parse( newVal );
+                                    parsedValue = float.Parse( newVal );
                                 }
                                 catch ( Exception ) {
                                     isFloat = false;
                                 }
                                 if ( isFloat ) {
-                                    floats.Add( result2 );
+                                    floats.Add( parsedValue );
                                 }
                                 else {
                                     throw new Exception();
@@ -229,9 +227,9 @@ namespace GalsaRo {
                 // This checks mibValue.type, not mibValue.method which was used for the switch.
                 // The scaling is applied here after every branch but the two formula methods,
                 // which scale their own result.
-                if ( mibValue.type == 10
-                    || mibValue.type == 11
-                    || mibValue.type == 13 ) {
+                if ( mibValue.type == (byte)Definitions.MibValueTyp.TonerSW
+                    || mibValue.type == (byte)Definitions.MibValueTyp.TonerFarbe
+                    || mibValue.type == (byte)Definitions.MibValueTyp.Verbrauchsmaterial ) {
                     result.value = computePercentValue( ipAddress, mibValue, result.value, dataAccess, snmpAuth );
                 }
             }
@@ -267,18 +265,18 @@ namespace GalsaRo {
                 string newVal = result.value;
 
                 bool isFloat = true;
-                float result2 = 0;
+                float parsedValue = 0;
                 try {
                     // NumberStyles.Number together with the current culture means that group
                     // separators are accepted, and they are read according to the machine's
                     // locale.
-                    result2 = float.Parse( newVal, System.Globalization.NumberStyles.Number );
+                    parsedValue = float.Parse( newVal, System.Globalization.NumberStyles.Number );
                 }
                 catch ( Exception ) {
                     isFloat = false;
                 }
                 if ( isFloat ) {
-                    floats.Add( result2 );
+                    floats.Add( parsedValue );
                 }
             }
 
