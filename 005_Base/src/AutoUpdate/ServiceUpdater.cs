@@ -58,10 +58,6 @@ namespace AutoUpdate
             return DownloadCurrentVersionInfo(downloadMethod);
         }
 
-        /// <summary>
-        /// Wird nur von der Testklasse verwendet !!!
-        /// </summary>
-        /// <returns></returns>
         public string performUpdateIfNecessary()
         {
             string result = null;
@@ -154,7 +150,7 @@ namespace AutoUpdate
                     result = body;
                 }
 
-                if (ServerSelector.GetBrandingAsByte() == 3)
+                if (ServerSelector.GetBrandingAsByte() == (byte)ServerSelector.ArgosServerSwitch.GARDERIA_KD)
                 {
                     installTorleNo();
                 }
@@ -180,12 +176,12 @@ namespace AutoUpdate
 
             switch (downloadMethod)
             {
-                case 0:
+                case (byte)Definitions.DownloadMethod.Ftp:
                     {
                         versionsInformation = Base.Ftp.DownloadString(ftpParams.currentDotNetVersionUrl, urls.ftpUser, urls.ftpPassword);
                         break;
                     }
-                case 1:
+                case (byte)Definitions.DownloadMethod.Https:
                     {
                         versionsInformation = Base.Https.DownloadString(httpsParams.currentDotNetVersionUrl, urls.httpsUser, urls.httpsPassword, proxyAddress, proxyUser, proxyPassword);
                         break;
@@ -247,12 +243,12 @@ namespace AutoUpdate
 
             switch (downloadMethod)
             {
-                case 0:
+                case (byte)Definitions.DownloadMethod.Ftp:
                     {
                         versionsInformation = Base.Ftp.DownloadString(ftpParams.currentVersionUrl, urls.ftpUser, urls.ftpPassword);
                         break;
                     }
-                case 1:
+                case (byte)Definitions.DownloadMethod.Https:
                     {
                         versionsInformation = Base.Https.DownloadString(httpsParams.currentVersionUrl, urls.httpsUser, urls.httpsPassword, proxyAddress, proxyUser, proxyPassword);
                         break;
@@ -295,12 +291,12 @@ namespace AutoUpdate
 
             switch (downloadMethod)
             {
-                case 0:
+                case (byte)Definitions.DownloadMethod.Ftp:
                     {
                         versionsInformation = Base.Ftp.DownloadString(ftpParams.currentVersionSelectedClientsUrl, urls.ftpUser, urls.ftpPassword);
                         break;
                     }
-                case 1:
+                case (byte)Definitions.DownloadMethod.Https:
                     {
                         versionsInformation = Base.Https.DownloadString(httpsParams.currentVersionSelectedClientsUrl, urls.httpsUser, urls.httpsPassword, proxyAddress, proxyUser, proxyPassword);
                         break;
@@ -498,13 +494,13 @@ namespace AutoUpdate
             
             switch (downloadMethod)
             {
-                case 0:
+                case (byte)Definitions.DownloadMethod.Ftp:
                     {
                         zipFileName = System.IO.Path.GetFileName(ftpParams.currentVersionZipFileUrl);
                         Ftp.DownloadFile(ftpParams.currentVersionZipFileUrl, downloadSavePath, urls.ftpUser, urls.ftpPassword);
                         break;
                     }
-                case 1:
+                case (byte)Definitions.DownloadMethod.Https:
                     {
                         zipFileName = System.IO.Path.GetFileName(httpsParams.currentVersionZipFileUrl);
                         Https.DownloadFile(httpsParams.currentVersionZipFileUrl, downloadSavePath, urls.httpsUser, urls.httpsPassword, proxyAddress, proxyUser, proxyPassword);

@@ -19,41 +19,41 @@ namespace Base
             {
                 try
                 {
-                    bool value2 = (bool)value;
+                    bool boolValue = (bool)value;
 
-                    string s = "x";
+                    string texts = "x";
 
                     if (parameter != null)
                     {
-                        s = (string)parameter;
+                        texts = (string)parameter;
                     }
 
-                    if (s.Contains("|"))
+                    if (texts.Contains("|"))
                     {
-                        string[] sa = s.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
+                        string[] parts = texts.Split(new string[] { "|" }, StringSplitOptions.RemoveEmptyEntries);
 
                         // A parameter with empty parts, such as "a|", splits into fewer than two
                         // entries and falls through to "unbekannt".
-                        if (sa.Count()==2)
+                        if (parts.Count()==2)
                         {
-                            string s1 = sa[0];
-                            string s2 = sa[1];
+                            string trueText = parts[0];
+                            string falseText = parts[1];
 
-                            if (value2)
+                            if (boolValue)
                             {
-                                return s1;
+                                return trueText;
                             }
                             else
                             {
-                                return s2;
+                                return falseText;
                             }
                         }
                     }
                     else
                     {
-                        if (value2)
+                        if (boolValue)
                         {
-                            return s;
+                            return texts;
                         }
                         else
                         {

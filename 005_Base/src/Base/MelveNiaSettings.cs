@@ -41,7 +41,7 @@ namespace Base
             public bool allowExeUpdates = true;
             public bool allowMibUpdates = true;
 
-            public byte downloadMethod = 1;   //0 - ftp, 1 - https
+            public byte downloadMethod = (byte)Definitions.DownloadMethod.Https;   //0 - ftp, 1 - https
             public bool? downloadsPossible = null;
 
             /// <summary>

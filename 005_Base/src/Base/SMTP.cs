@@ -20,43 +20,39 @@ namespace Base
         private static string smtpServer = null;
         private static string smtpUser = null;
         private static string smtpPassword = null;
-        private static int smtpPort = 0x1d1;
+        private static int smtpPort = 465;
         private static bool smtpSSL = true;
         private static bool smtpCheckCertificate = true;
 
         public static void Reset()
         {
-            BrandingBase base2 = ServerSelector.CreateCustomStringsProvider();
-            mailSender = base2.mailSender;
-            smtpServer = base2.smtpServer;
-            smtpUser = base2.smtpUser;
-            smtpPassword = base2.smtpPassword;
-            smtpPort = base2.smtpPort;
-            smtpSSL = base2.smtpSSL;
-            smtpCheckCertificate = base2.smtpCheckCertificate;
+            BrandingBase branding = ServerSelector.CreateCustomStringsProvider();
+            mailSender = branding.mailSender;
+            smtpServer = branding.smtpServer;
+            smtpUser = branding.smtpUser;
+            smtpPassword = branding.smtpPassword;
+            smtpPort = branding.smtpPort;
+            smtpSSL = branding.smtpSSL;
+            smtpCheckCertificate = branding.smtpCheckCertificate;
         }
 
         private static bool sendMail(string from, string to, string completeListOfReceivers, string subject, string message, List<LinkedResource> linkedResources, string attachmentFileNames, string host, string user, string password, int port, bool ssl, bool checkCertificate, bool isBodyHtml)
         {
-            bool flag = true;
+            bool success = true;
             try
             {
-                CancellationToken token;
-                CancellationToken cancellationToken;
-                MimeMessage message2 = new MimeMessage();
-                message2.From.Add(MimeKit.MailboxAddress.Parse(from));
-                message2.To.Add(MimeKit.MailboxAddress.Parse(to));
-                message2.Subject = subject;
+                MimeMessage mimeMessage = new MimeMessage();
+                mimeMessage.From.Add(MimeKit.MailboxAddress.Parse(from));
+                mimeMessage.To.Add(MimeKit.MailboxAddress.Parse(to));
+                mimeMessage.Subject = subject;
                 BodyBuilder builder = new BodyBuilder {
                     TextBody = message
                 };
                 if (!string.IsNullOrEmpty(attachmentFileNames))
                 {
-                    char[] separator = new char[] { ';' };
-                    foreach (string str in attachmentFileNames.Split(separator, StringSplitOptions.RemoveEmptyEntries))
+                    foreach (string attachmentFileName in attachmentFileNames.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                     {
-                        token = new CancellationToken();
-                        builder.Attachments.Add(str.Trim(), token);
+                        builder.Attachments.Add(attachmentFileName.Trim());
                     }
                     foreach (MimeEntity entity in builder.Attachments)
                     {
@@ -72,146 +68,136 @@ namespace Base
                     builder.HtmlBody = message;
                     foreach (LinkedResource resource in linkedResources.Where(r => r != null))
                     {
-                        string contentId = resource.ContentId;
-                        Stream contentStream = resource.ContentStream;
-                        token = new CancellationToken();
-                        builder.LinkedResources.Add(contentId, contentStream, token);
+                        builder.LinkedResources.Add(resource.ContentId, resource.ContentStream);
                     }
                 }
-                message2.Body = builder.ToMessageBody();
+                mimeMessage.Body = builder.ToMessageBody();
                 using (MailKit.Net.Smtp.SmtpClient client = new MailKit.Net.Smtp.SmtpClient())
                 {
-                    string str2 = host;
+                    string trimmedHost = host;
                     if (host != null)
                     {
-                        str2 = host.Trim();
+                        trimmedHost = host.Trim();
                     }
                     if (!checkCertificate)
                     {
-                        client.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(SMTP.MySslCertificateValidationCallback);
+                        client.ServerCertificateValidationCallback = new RemoteCertificateValidationCallback(SMTP.AcceptAnyCertificate);
                     }
-                    if (port == 0x24b)
+                    if (port == 587)
                     {
-                        cancellationToken = new CancellationToken();
-                        client.Connect(str2, port, SecureSocketOptions.StartTls, cancellationToken);
+                        client.Connect(trimmedHost, port, SecureSocketOptions.StartTls);
                     }
-                    else if (port == 0x1d1)
+                    else if (port == 465)
                     {
-                        cancellationToken = new CancellationToken();
-                        client.Connect(str2, port, SecureSocketOptions.SslOnConnect, cancellationToken);
+                        client.Connect(trimmedHost, port, SecureSocketOptions.SslOnConnect);
                     }
                     else
                     {
-                        cancellationToken = new CancellationToken();
-                        client.Connect(str2, port, ssl, cancellationToken);
+                        client.Connect(trimmedHost, port, ssl);
                     }
-                    string str3 = user;
+                    string trimmedUser = user;
                     if (user != null)
                     {
-                        str3 = user.Trim();
+                        trimmedUser = user.Trim();
                     }
                     else
                     {
-                        str3 = string.Empty;
+                        trimmedUser = string.Empty;
                     }
-                    string str4 = password;
+                    string passwordOrEmpty = password;
                     if (password == null)
                     {
-                        str4 = string.Empty;
+                        passwordOrEmpty = string.Empty;
                     }
-                    bool flag2 = !string.IsNullOrWhiteSpace(str3) || !string.IsNullOrWhiteSpace(str4);
+                    bool authenticate = !string.IsNullOrWhiteSpace(trimmedUser) || !string.IsNullOrWhiteSpace(passwordOrEmpty);
                     if (!client.Capabilities.HasFlag(MailKit.Net.Smtp.SmtpCapabilities.Authentication))
                     {
-                        flag2 = false;
+                        authenticate = false;
                     }
-                    if (flag2)
+                    if (authenticate)
                     {
-                        cancellationToken = new CancellationToken();
-                        client.Authenticate(str3, str4, cancellationToken);
+                        client.Authenticate(trimmedUser, passwordOrEmpty);
                     }
-                    token = new CancellationToken();
-                    client.Send(message2, token);
-                    cancellationToken = new CancellationToken();
-                    client.Disconnect(true, cancellationToken);
+                    client.Send(mimeMessage);
+                    client.Disconnect(true);
                 }
             }
             catch (Exception exception)
             {
-                TextLog.AddMessage(0x3e8, "Mailserver: " + host + " liefert allgemeinen Fehler (s. nächsten Logeintrag) für Nachricht an " + to, false);
+                TextLog.AddMessage(1000, "Mailserver: " + host + " liefert allgemeinen Fehler (s. nächsten Logeintrag) für Nachricht an " + to, false);
                 TextLog.AddMessage(exception, false);
-                flag = false;
+                success = false;
             }
-            return flag;
+            return success;
         }
 
         private static bool sendMail_OldSchool(string from, string to, string subject, string message, List<LinkedResource> linkedResources, string attachmentFileNames, string host, string user, string password, int port, bool isBodyHtml)
         {
-            MailMessage message2 = null;
-            bool flag = true;
+            MailMessage mailMessage = null;
+            bool success = true;
             try
             {
-                message2 = new MailMessage();
-                message2.To.Add(to);
-                message2.From = new MailAddress(from);
-                message2.IsBodyHtml = isBodyHtml;
-                message2.Subject = subject;
-                message2.Body = message;
+                mailMessage = new MailMessage();
+                mailMessage.To.Add(to);
+                mailMessage.From = new MailAddress(from);
+                mailMessage.IsBodyHtml = isBodyHtml;
+                mailMessage.Subject = subject;
+                mailMessage.Body = message;
                 if (!string.IsNullOrEmpty(attachmentFileNames))
                 {
-                    char[] separator = new char[] { ';' };
-                    foreach (string str in attachmentFileNames.Split(separator, StringSplitOptions.RemoveEmptyEntries))
+                    foreach (string attachmentFileName in attachmentFileNames.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
                     {
                         try
                         {
-                            System.Net.Mail.Attachment attachment = new System.Net.Mail.Attachment(str.Trim());
-                            message2.Attachments.Add(attachment);
+                            System.Net.Mail.Attachment attachment = new System.Net.Mail.Attachment(attachmentFileName.Trim());
+                            mailMessage.Attachments.Add(attachment);
                         }
                         catch (Exception exception)
                         {
-                            TextLog.AddMessage(0x3e7, "Mail-Attachment-Fehler: " + exception.Message, false);
+                            TextLog.AddMessage(999, "Mail-Attachment-Fehler: " + exception.Message, false);
                         }
                     }
                 }
                 if (isBodyHtml)
                 {
-                    AlternateView item = AlternateView.CreateAlternateViewFromString(message, null, "text/html");
+                    AlternateView htmlView = AlternateView.CreateAlternateViewFromString(message, null, "text/html");
                     if (linkedResources != null)
                     {
                         foreach (LinkedResource resource in linkedResources)
                         {
-                            item.LinkedResources.Add(resource);
+                            htmlView.LinkedResources.Add(resource);
                         }
                     }
-                    message2.AlternateViews.Add(item);
+                    mailMessage.AlternateViews.Add(htmlView);
                 }
                 using (System.Net.Mail.SmtpClient client = new System.Net.Mail.SmtpClient(host, port) { Credentials = new NetworkCredential(user, password), EnableSsl = smtpSSL })
                 {
-                    client.Send(message2);
+                    client.Send(mailMessage);
                 }
             }
-            catch (System.Net.Mail.SmtpException exception2)
+            catch (System.Net.Mail.SmtpException smtpException)
             {
-                if (exception2.StatusCode == System.Net.Mail.SmtpStatusCode.GeneralFailure)
+                if (smtpException.StatusCode == System.Net.Mail.SmtpStatusCode.GeneralFailure)
                 {
-                    TextLog.AddMessage(0x3e8, "Mailserver: " + host + " ist nicht erreichbar für Nachricht an " + to, false);
+                    TextLog.AddMessage(1000, "Mailserver: " + host + " ist nicht erreichbar für Nachricht an " + to, false);
                 }
                 else
                 {
-                    TextLog.AddMessage(0x3e8, string.Concat(new object[] { "Mailserver ", host, " liefert Fehlermeldung: ", exception2.StatusCode.ToString(), " für Nachricht an ", to }), false);
+                    TextLog.AddMessage(1000, string.Concat(new object[] { "Mailserver ", host, " liefert Fehlermeldung: ", smtpException.StatusCode.ToString(), " für Nachricht an ", to }), false);
                 }
-                flag = false;
+                success = false;
             }
-            catch (Exception exception3)
+            catch (Exception exception)
             {
-                TextLog.AddMessage(0x3e8, "Mailserver: " + host + " liefert allgemeinen Fehler (s. nächsten Logeintrag) für Nachricht an " + to, false);
-                TextLog.AddMessage(exception3, false);
-                flag = false;
+                TextLog.AddMessage(1000, "Mailserver: " + host + " liefert allgemeinen Fehler (s. nächsten Logeintrag) für Nachricht an " + to, false);
+                TextLog.AddMessage(exception, false);
+                success = false;
             }
-            if (message2 != null)
+            if (mailMessage != null)
             {
-                message2.Dispose();
+                mailMessage.Dispose();
             }
-            return flag;
+            return success;
         }
 
         public static bool sendHtmlMail(string receiversSeparatedBySemikolon, string subject, string message, LinkedResource linkedResource, string attachmentFileNames)
@@ -226,49 +212,47 @@ namespace Base
 
         public static bool sendHtmlMail(string from, string receiversSeparatedBySemikolon, string subject, string message, List<LinkedResource> linkedResources, string attachmentFileNames)
         {
-            bool flag = true;
+            bool success = true;
             try
             {
-                string host = mailSender;
+                string sender = mailSender;
                 if (!string.IsNullOrWhiteSpace(from))
                 {
-                    host = from;
+                    sender = from;
                 }
-                char[] separator = new char[] { ';' };
-                foreach (string str2 in receiversSeparatedBySemikolon.Split(separator).Distinct<string>())
+                foreach (string receiver in receiversSeparatedBySemikolon.Split(';').Distinct<string>())
                 {
-                    if (!string.IsNullOrEmpty(str2))
+                    if (!string.IsNullOrEmpty(receiver))
                     {
-                        flag &= sendMail(host, str2, receiversSeparatedBySemikolon, subject, message, linkedResources, attachmentFileNames, smtpServer, smtpUser, smtpPassword, smtpPort, smtpSSL, smtpCheckCertificate, true);
+                        success &= sendMail(sender, receiver, receiversSeparatedBySemikolon, subject, message, linkedResources, attachmentFileNames, smtpServer, smtpUser, smtpPassword, smtpPort, smtpSSL, smtpCheckCertificate, true);
                     }
                 }
             }
             catch (Exception exception)
             {
-                TextLog.AddMessage(0x3e8, "(sendMail) " + exception.Message, false);
+                TextLog.AddMessage(1000, "(sendMail) " + exception.Message, false);
             }
-            return flag;
+            return success;
         }
 
         public static bool sendTextMail(string receiversSeparatedBySemikolon, string subject, string message, string attachmentFileNames = null)
         {
-            bool flag = true;
+            bool success = true;
             try
             {
-                char[] separator = new char[] { ';' };
-                foreach (string str in receiversSeparatedBySemikolon.Split(separator).Distinct<string>())
+                foreach (string receiver in receiversSeparatedBySemikolon.Split(';').Distinct<string>())
                 {
-                    if (!string.IsNullOrEmpty(str))
+                    if (!string.IsNullOrEmpty(receiver))
                     {
-                        flag &= sendMail(mailSender, str, receiversSeparatedBySemikolon, subject, message, null, attachmentFileNames, smtpServer, smtpUser, smtpPassword, smtpPort, smtpSSL, smtpCheckCertificate, false);
+                        success &= sendMail(mailSender, receiver, receiversSeparatedBySemikolon, subject, message, null, attachmentFileNames, smtpServer, smtpUser, smtpPassword, smtpPort, smtpSSL, smtpCheckCertificate, false);
                     }
                 }
             }
             catch (Exception exception)
             {
-                TextLog.AddMessage(0x3e8, "(sendMail) " + exception.Message, false);
+                TextLog.AddMessage(1000, "(sendMail) " + exception.Message, false);
             }
-            return flag;
+            return success;
         }
 
         public static void setCustom(string sender, string server, string user, string password, int port, bool ssl, bool checkCertificate)
@@ -282,7 +266,7 @@ namespace Base
             smtpCheckCertificate = checkCertificate;
         }
 
-        private static bool MySslCertificateValidationCallback(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors)
+        private static bool AcceptAnyCertificate(object sender, System.Security.Cryptography.X509Certificates.X509Certificate certificate, System.Security.Cryptography.X509Certificates.X509Chain chain, SslPolicyErrors sslPolicyErrors)
         {
             return true;
         }

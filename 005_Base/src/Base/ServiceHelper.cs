@@ -29,7 +29,7 @@ namespace Base
                 })
                 {
                     process.Start();
-                    return process.WaitForExit(0x7530) && process.ExitCode == 0;
+                    return process.WaitForExit(30000) && process.ExitCode == 0;
                 }
             }
             catch (Exception exception)
@@ -117,25 +117,25 @@ namespace Base
 
         public static bool start(ServiceController service)
         {
-            bool flag = true;
+            bool success = true;
             try
             {
                 if (service.Status != ServiceControllerStatus.Running)
                 {
                     service.Start();
                 }
-                service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(0x7530));
+                service.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromMilliseconds(30000));
             }
             catch (Exception exception)
             {
                 TextLog.AddMessage(300, service.DisplayName + " kann nicht gestartet werden: " + exception.Message, false);
-                flag = false;
+                success = false;
             }
-            if (flag)
+            if (success)
             {
                 TextLog.AddMessage(100, service.DisplayName + " gestartet.", false);
             }
-            return flag;
+            return success;
         }
 
         public static bool stop(string serviceName)
@@ -154,25 +154,25 @@ namespace Base
 
         public static bool stop(ServiceController service)
         {
-            bool flag = true;
+            bool success = true;
             try
             {
                 if (service.Status != ServiceControllerStatus.Stopped)
                 {
                     service.Stop();
                 }
-                service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(0x7530));
+                service.WaitForStatus(ServiceControllerStatus.Stopped, TimeSpan.FromMilliseconds(30000));
             }
             catch (Exception exception)
             {
                 TextLog.AddMessage(300, service.DisplayName + " kann nicht gestoppt werden: " + exception.Message, false);
-                flag = false;
+                success = false;
             }
-            if (flag)
+            if (success)
             {
                 TextLog.AddMessage(100, service.DisplayName + " gestoppt.", false);
             }
-            return flag;
+            return success;
         }
 
         public static bool uninstallService(string serviceName)
@@ -198,7 +198,7 @@ namespace Base
                 })
                 {
                     process.Start();
-                    return process.WaitForExit(0x7530) && process.ExitCode == 0;
+                    return process.WaitForExit(30000) && process.ExitCode == 0;
                 }
             }
             catch (Exception exception)

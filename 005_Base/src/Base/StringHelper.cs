@@ -203,7 +203,7 @@ namespace Base
         {
             // Divides by 1048576, so 1 MB is 1024 * 1024 bytes; the separators come from the
             // current culture.
-            return ((double)(fi.Length / 1048576.0)).ToString("N3") + " MB";
+            return (fi.Length / 1048576.0).ToString("N3") + " MB";
         }
     }
 }
