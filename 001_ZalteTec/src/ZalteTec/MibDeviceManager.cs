@@ -294,11 +294,11 @@ namespace ZalteTec
             string onlineMibListing = null;
             switch (configSettings.downloadMethod)
             {
-                case 0:
+                case (byte)Definitions.DownloadMethod.Ftp:
                     onlineMibListing = Ftp.DownloadString(urls.ftpMibListingFileUrl, urls.ftpUser, urls.ftpPassword);
                     break;
 
-                case 1:
+                case (byte)Definitions.DownloadMethod.Https:
                     onlineMibListing = Https.DownloadString(urls.httpsMibListingFileUrl,
                         urls.httpsUser, urls.httpsPassword, configSettings.proxyAddress, configSettings.proxyUser, configSettings.proxyPassword);
                     break;
@@ -315,11 +315,11 @@ namespace ZalteTec
         {
             switch (configSettings.downloadMethod)
             {
-                case 0:
+                case (byte)Definitions.DownloadMethod.Ftp:
                     return Ftp.DownloadFile(urls.ftpMibDownloadUrl + "/" + mibFileToDownload,
                         localMibFolder, urls.ftpUser, urls.ftpPassword);
 
-                case 1:
+                case (byte)Definitions.DownloadMethod.Https:
                     return Https.DownloadFile(urls.httpsMibDownloadUrl + "/" + mibFileToDownload,
                         localMibFolder, urls.httpsUser, urls.httpsPassword,
                         configSettings.proxyAddress, configSettings.proxyUser, configSettings.proxyPassword);
@@ -354,11 +354,11 @@ namespace ZalteTec
                 if (deviceMib != null)
                     return deviceMib;
 
-                var deviceMibsMitColonsImAlias = mibDevicesList.Where(d => d.snmpResponseSearchStr.StartsWith("\"") && d.snmpResponseSearchStr.EndsWith("\""));
+                var deviceMibsMitQuotesImAlias = mibDevicesList.Where(d => d.snmpResponseSearchStr.StartsWith("\"") && d.snmpResponseSearchStr.EndsWith("\""));
 
                 foreach (var aliasQueryResult in aliasQueryResults)
                 {
-                    deviceMib = getMibDeviceByAliasMitColons(aliasQueryResult.value, deviceMibsMitColonsImAlias);
+                    deviceMib = getMibDeviceByAliasMitQuotes(aliasQueryResult.value, deviceMibsMitQuotesImAlias);
                     if (deviceMib != null)
                         return deviceMib;
                 }
@@ -389,9 +389,9 @@ namespace ZalteTec
         /// Kann die Mib verwendet werden, deren Alias Trennzeichen (")  enthält?
         /// </summary>
         /// <returns></returns>
-        private MibDevice getMibDeviceByAliasMitColons(string aliasQueryResult, IEnumerable<MibDevice> mibsMitColonsImAlias)
+        private MibDevice getMibDeviceByAliasMitQuotes(string aliasQueryResult, IEnumerable<MibDevice> mibsMitQuotesImAlias)
         {
-            foreach (var deviceMib in mibsMitColonsImAlias)
+            foreach (var deviceMib in mibsMitQuotesImAlias)
             {
                 // Each line holds one term wrapped in quotes, which are stripped: "\"ABC\"" gives
                 // ABC. Lines shorter than two characters are skipped so Substring cannot get a

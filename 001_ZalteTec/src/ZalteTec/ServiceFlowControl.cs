@@ -71,7 +71,7 @@ namespace ZalteTec
 				}
 
 				//Altes AAPM entfernen...
-				if (ServerSelector.GetBrandingAsByte() == 2)
+				if (ServerSelector.GetBrandingAsByte() == (byte)ServerSelector.ArgosServerSwitch.ZENSAVEL)
 				{
 					try
 					{
@@ -176,7 +176,7 @@ namespace ZalteTec
 							else
 								TextLog.AddMessage(100, "Konfiguration erlaubt keine Programm-Updates (für ArgosManager)", false);
 
-							checkForCommandsTimer.Change(15 * 1000, oneMinuteIntervalInSeconds * 15 * 1000);
+							checkForCommandsTimer.Change(15 * 1000, oneMinuteIntervalInSeconds * Definitions.RemoteCommandsIntervalInMinutes * 1000);
 
 							AutoUpdate.DownloadParameters ftpParameters = AutoUpdate.DownloadParameters.getFtpForCollector(urls);
 							AutoUpdate.DownloadParameters httpsParameters = AutoUpdate.DownloadParameters.getHttpsForCollector(urls);
@@ -380,7 +380,7 @@ namespace ZalteTec
 					Rijndael rijAlg = Rijndael.Create();
 					CryptoStream crStream = new CryptoStream(myFileStream, rijAlg.CreateDecryptor(LicenceManager.a1B2c3D4e5F6g7H7, LicenceManager.a1B2c3D4e5F6g7H8),
 					CryptoStreamMode.Read);
-					List<Device> myObject = (List<Device>)mySerializer.Deserialize(crStream);
+					List<Device> deviceList = (List<Device>)mySerializer.Deserialize(crStream);
 
 					//Clean up:
 					myFileStream.Flush();
@@ -389,7 +389,7 @@ namespace ZalteTec
 					crStream.Close();
 					myFileStream.Close();
 
-					return myObject;
+					return deviceList;
 				}
 			} catch (Exception exc)
 			{
@@ -516,7 +516,7 @@ namespace ZalteTec
 								}
 								else
 								{
-									if (queryValues.Any(mv => mv.type == 2))
+									if (queryValues.Any(mv => mv.type == (byte)Definitions.MibValueTyp.SerienNr))
 									{
 										GalsaRo.IDataAccess dataAccess = GalsaRo.DataAccessFactory.GetDataAccess(device.datenAbfrage);
 										var aliasList = SNMP_sharp.GetAliasValues(device.ipAddress, dataAccess, device.snmpAuth);
@@ -811,10 +811,10 @@ namespace ZalteTec
 					string commandString = null;
 					switch (configSettings.downloadMethod)
 					{
-						case 0:
+						case (byte)Definitions.DownloadMethod.Ftp:
 							commandString = Ftp.DownloadString(urls.ftpCommandsForCollector, urls.ftpUser, urls.ftpPassword);
 							break;
-						case 1:
+						case (byte)Definitions.DownloadMethod.Https:
 							commandString = Https.DownloadString(urls.httpsCommandsForCollector, urls.httpsUser, urls.httpsPassword,
 								configSettings.proxyAddress, configSettings.proxyUser, configSettings.proxyPassword);
 							break;
@@ -907,7 +907,7 @@ namespace ZalteTec
 				{
 					break;
 				}
-				Thread.Sleep(1 * 1000 * 60 * 60);
+				Thread.Sleep(oneHourIntervalInSeconds * 1000);
 			}
 		}
 

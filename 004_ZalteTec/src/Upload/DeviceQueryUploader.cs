@@ -31,10 +31,10 @@ namespace ZalteTec.Upload
                 
                 switch(cfg.uploadMethod)
                 {
-                    case 0: // Email
+                    case (byte)Base.Definitions.UploadMethod.Email:
                         success = UploadEmail(cfg, "DeviceQueryResult", tempZipFile);
                         break;
-                    case 1: // Https
+                    case (byte)Base.Definitions.UploadMethod.Https:
                         success = UploadHttps(cfg, tempZipFile);
                         break;
                 }
@@ -92,10 +92,10 @@ namespace ZalteTec.Upload
 
                 switch(cfg.uploadMethod)
                 {
-                    case 0: // Email
+                    case (byte)Base.Definitions.UploadMethod.Email:
                         success = UploadEmail(cfg, "DeviceQueryResult", tempZipFile);
                         break;
-                    case 1: // Https
+                    case (byte)Base.Definitions.UploadMethod.Https:
                         success = UploadHttps(cfg, tempZipFile);
                         break;
                 }
@@ -147,15 +147,15 @@ namespace ZalteTec.Upload
                 s.Add(valueQueryResult.wertName);
                 // Fields are positional. Enums are sent as their numeric value, and inserting or
                 // reordering a field shifts every later column.
-                s.Add((int)valueQueryResult.abfrageMethode);
-                s.Add((int)valueQueryResult.wertTyp);
+                s.Add(valueQueryResult.abfrageMethode);
+                s.Add(valueQueryResult.wertTyp);
                 s.Add(valueQueryResult.searchStr1);
-                s.Add((int)valueQueryResult.searchStrFoundAction1);
+                s.Add(valueQueryResult.searchStrFoundAction1);
                 s.Add(valueQueryResult.searchStr2);
-                s.Add((int)valueQueryResult.searchStrFoundAction2);
+                s.Add(valueQueryResult.searchStrFoundAction2);
                 s.Add(valueQueryResult.searchStr3);
-                s.Add((int)valueQueryResult.searchStrFoundAction3);
-                s.Add((double)valueQueryResult.stdSchwellwert);
+                s.Add(valueQueryResult.searchStrFoundAction3);
+                s.Add(valueQueryResult.stdSchwellwert);
                 s.Add(valueQueryResult.stdFuerSwReports);
                 s.Add(valueQueryResult.stdFuerFarbReports);
                 s.Add(valueQueryResult.stdReportFaktor);

@@ -26,10 +26,10 @@ namespace ZalteTec.Upload
             
                 switch(cfg.uploadMethod)
                 {
-                    case 0: // Email
+                    case (byte)Base.Definitions.UploadMethod.Email:
                         result = UploadEmail( cfg, "Heartbeat", tempZipFile);
                         break;
-                    case 1: // Https
+                    case (byte)Base.Definitions.UploadMethod.Https:
                         result = UploadHttps( cfg, tempZipFile);
                         break;
                 }
@@ -66,7 +66,7 @@ namespace ZalteTec.Upload
             }
 
             // time
-            string connectStr = cfg.scanStunde.ToString("00") + ":" + cfg.scanMinute.ToString("00") + " Uhr";
+            string scanTimeStr = cfg.scanStunde.ToString("00") + ":" + cfg.scanMinute.ToString("00") + " Uhr";
             // The scan time is zero-padded, so hour 7 and minute 5 give "07:05 Uhr".
             string downloadMethod = Enum.GetName(typeof(Base.Definitions.DownloadMethod), cfg.downloadMethod);
 
@@ -90,7 +90,7 @@ namespace ZalteTec.Upload
             // blank proxy is sent as "ohne Proxy".
             switch (cfg.uploadMethod)
             {
-                case 0: // email
+                case (byte)Base.Definitions.UploadMethod.Email:
                     if (string.IsNullOrWhiteSpace(cfg.smtpServer))
                     {
                         comInfo = "smtp.strato.de (Mirelor)";
@@ -100,7 +100,7 @@ namespace ZalteTec.Upload
                         comInfo = cfg.smtpServer;
                     }
                     break;
-                case 1: // https
+                case (byte)Base.Definitions.UploadMethod.Https:
                     if (string.IsNullOrWhiteSpace(cfg.proxyAddress))
                     {
                         comInfo = "ohne Proxy";
@@ -139,7 +139,7 @@ namespace ZalteTec.Upload
             s.Add(pcVersionInfo);
             s.Add(cfg.istErsteBestellungUnterdrueckt);
             s.Add(range);
-            s.Add(connectStr);
+            s.Add(scanTimeStr);
             s.Add(datatransport);
             s.Add(comInfo);
             s.Add(cfg.allowExeUpdates);

@@ -28,10 +28,10 @@ namespace ZalteTec.Upload
                 
                 switch(cfg.uploadMethod)
                 {
-                    case 0: // Email
+                    case (byte)Base.Definitions.UploadMethod.Email:
                         success = UploadEmail(cfg, "Log", tempZipFile);
                         break;
-                    case 1: // Https
+                    case (byte)Base.Definitions.UploadMethod.Https:
                         success = UploadHttps(cfg, tempZipFile);
                         break;
                 }

@@ -31,14 +31,12 @@ namespace ZalteTec.Upload
 
         public void Add(string item)
         {
-            string strItem = replaceInvalidChars(item);
-            items.Add(strItem);
+            items.Add(replaceInvalidChars(item));
         }
 
         public void Add(bool item)
         {
-            string strItem = item.ToString();
-            items.Add(strItem);
+            items.Add(item.ToString());
         }
 
         /// <summary>
@@ -62,14 +60,12 @@ namespace ZalteTec.Upload
         /// </summary>
         public void Add(double item)
         {
-            string strItem = stringify(item);
-            items.Add(strItem);
+            items.Add(stringify(item));
         }
 
         public void Add(DateTime item)
         {
-            string strItem = stringify(item);
-            items.Add(strItem);
+            items.Add(stringify(item));
         }
 
         public string getUploadStringWithMessageHeader()

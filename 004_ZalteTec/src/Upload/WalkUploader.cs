@@ -82,10 +82,10 @@ namespace ZalteTec.Upload
 
                 switch (cfg.uploadMethod)
                 {
-                    case 0: // Email
+                    case (byte)Base.Definitions.UploadMethod.Email:
                         success = UploadEmail(cfg, "Walk", tempZipFile);
                         break;
-                    case 1: // Https
+                    case (byte)Base.Definitions.UploadMethod.Https:
                         success = UploadHttps(cfg, tempZipFile);
                         break;
                 }
