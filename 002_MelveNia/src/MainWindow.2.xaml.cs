@@ -73,7 +73,7 @@ namespace MelveNia
             argosManagerPath = Path.Combine(LocalDefinitions.EXE_PATH, "../", urls.managerSubdir);
 
             vm = new ViewModel(mibFilesPath);
-            vm.curTabIdx = 0;
+            vm.curTabIdx = (int)TabIndex.kunde;
             vm.communicationView.testEmail = ConfigurationManager.AppSettings["TestEmailadresse"];
 
             //- create background worker for saving settings
@@ -82,21 +82,20 @@ namespace MelveNia
             
             statusManager = new StatusManager(statusFileName);
 
-            String str_istErsteBestellungUnterdrueckt = ConfigurationManager.AppSettings["ErsteBestellungUnterdruecken"];
             // Boolean.Parse throws if the key is missing or not "True"/"False", which aborts
             // window construction.
-            vm.istErsteBestellungUnterdrueckt = Boolean.Parse(str_istErsteBestellungUnterdrueckt);
+            vm.istErsteBestellungUnterdrueckt = Boolean.Parse(ConfigurationManager.AppSettings["ErsteBestellungUnterdruecken"]);
 
             vm.productName = ServerSelector.GetBranding();
             switch (ServerSelector.GetBrandingAsByte())
             {
-                case 1:
+                case (byte)ServerSelector.ArgosServerSwitch.GARDERIA_TERRA:
                     vm.productLogo = "Resources/dorsato.png";
                     break;
-                case 2:
+                case (byte)ServerSelector.ArgosServerSwitch.ZENSAVEL:
                     vm.productLogo = "Resources/pelsarix.png";
                     break;
-                case 3:
+                case (byte)ServerSelector.ArgosServerSwitch.GARDERIA_KD:
                     vm.productLogo = "Resources/dorsato.png";
                     break;
             }
@@ -338,10 +337,10 @@ namespace MelveNia
                 // still adds an entry with an empty range, and a header line is imported like
                 // data.
                 var lines = File.ReadAllLines(openFileDialog.FileName);
-                foreach (string content in lines)
+                foreach (string line in lines)
                 {
-                    string[] contentTotal = content.Split(';');
-                    var newIpRangeItemView = new IpRangeItemView(contentTotal[0], vm.geraeteTypenListe);
+                    string[] fields = line.Split(';');
+                    var newIpRangeItemView = new IpRangeItemView(fields[0], vm.geraeteTypenListe);
                     vm.ipRanges.Add(newIpRangeItemView);
                 }
                 vm.isDirty = true;
@@ -413,15 +412,15 @@ namespace MelveNia
 
                 if (SMTP.sendTextMail(vm.communicationView.testEmail, "Test-Email von " + vm.kundenName, "Dies ist eine Testnachricht von der Installation bei Kunde " + vm.kundenName + " um den Mailversand zu testen. Im Anhang befindet sich ein verschlüsseltes Datenpaket von " + vm.productName + ".", attachmentFileName))
                 {
-                    String str = "Test-Email erfolgreich an " + vm.communicationView.testEmail + " verschickt.";
-                    vm.AddHinweis(str, false);
-                    MessageBox.Show(str);
+                    String message = "Test-Email erfolgreich an " + vm.communicationView.testEmail + " verschickt.";
+                    vm.AddHinweis(message, false);
+                    MessageBox.Show(message);
                 }
                 else
                 {
-                    String str = "Test-Email konnte nicht verschickt werden!";
-                    vm.AddHinweis(str, true);
-                    MessageBox.Show(str);
+                    String message = "Test-Email konnte nicht verschickt werden!";
+                    vm.AddHinweis(message, true);
+                    MessageBox.Show(message);
                 }
             }
             catch (Exception ex)
@@ -629,15 +628,15 @@ namespace MelveNia
                 }
                 if (File.Exists(downloadSuccessfulFileName))
                 {
-                    string msg = File.ReadAllText(downloadSuccessfulFileName);
-                    DateTime readMsg = new DateTime();
-                    if (DateTime.TryParse(msg, out readMsg))
+                    string markerText = File.ReadAllText(downloadSuccessfulFileName);
+                    DateTime markerTime = new DateTime();
+                    if (DateTime.TryParse(markerText, out markerTime))
                     {
                         // A download marker counts only if its timestamp is less than 5 minutes
                         // before the test started. A timestamp later than the start gives a
                         // negative difference and also counts. Text that does not parse as a date
                         // is ignored until the 10-second loop runs out.
-                        if ((started - readMsg).TotalMinutes < 5) // not older than 5min
+                        if ((started - markerTime).TotalMinutes < 5) // not older than 5min
                         {
                             downloadSucceeded = true;
                             break;
@@ -669,8 +668,8 @@ namespace MelveNia
                 }
                 if (File.Exists(uploadSuccessfulFileName))
                 {
-                    DateTime readMsg;
-                    if (DateTime.TryParse(File.ReadAllText(uploadSuccessfulFileName), out readMsg) && (started - readMsg).TotalMinutes < 5)
+                    DateTime markerTime;
+                    if (DateTime.TryParse(File.ReadAllText(uploadSuccessfulFileName), out markerTime) && (started - markerTime).TotalMinutes < 5)
                     {
                         uploadSucceeded = true;
                         break;
@@ -727,9 +726,7 @@ namespace MelveNia
 
         private void WriteToHdd()
         {
-            var content = createContent();
-
-            Exception e = MelveNiaSettings.writeSettings(configFileName, content);
+            Exception e = MelveNiaSettings.writeSettings(configFileName, createContent());
             if (e == null)
             {
                 vm.AddHinweis("Einstellungen gespeichert", false);
@@ -788,13 +785,13 @@ namespace MelveNia
                         {
                             // </Manager>
                             // < Gemeinsam >
-                            Version updateAvailableCollector = suCollector.getAktuelleVersionVomServer();
-                            Version updateAvailableManager = suManager.getAktuelleVersionVomServer();
+                            Version serverVersionCollector = suCollector.getAktuelleVersionVomServer();
+                            Version serverVersionManager = suManager.getAktuelleVersionVomServer();
 
                             // A server version of null compares as not greater, so no update is
                             // offered for that service.
-                            bool updateCollectorAvailable = updateAvailableCollector > versionCollector;
-                            bool updateManagerAvailable = updateAvailableManager > versionManager;
+                            bool updateCollectorAvailable = serverVersionCollector > versionCollector;
+                            bool updateManagerAvailable = serverVersionManager > versionManager;
                             bool update = updateCollectorAvailable || updateManagerAvailable;
 
                             if (update) // ein update ist verfügbar

@@ -142,8 +142,7 @@ namespace MelveNia
                 var files = System.IO.Directory.GetFiles(mibFilesPath, "*.mib");
                 foreach (var file in files)
                 {
-                    var md = Base.MibIO.readEncryptedConfig(file);
-                    geraeteTypenListe.Add(md);
+                    geraeteTypenListe.Add(Base.MibIO.readEncryptedConfig(file));
                 }
             }
         }
