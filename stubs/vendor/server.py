@@ -1,7 +1,7 @@
 #!/usr/bin/python3
 """Stand-in for the vendor's update server (updates.vendor.example, HTTPS 443 + FTP 21), its upload
 server (upload.vendor.example, HTTPS 443) and the SMTP server the collector mails uploads to
-(127.0.0.1:2525) -- branding Branding_DorsaTo_TerraServer in 005_Base/src/Base/Branding.cs.
+(127.0.0.1:2525) -- branding Branding_DorsaTo_TerraServer in projects/Base/Branding.cs.
 Runs all three in one process; started by setup.sh. Needs Debian's /usr/bin/python3 with
 python3-pyftpdlib and python3-aiosmtpd.
 
