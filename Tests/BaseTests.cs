@@ -35,7 +35,7 @@ namespace Tests
             string fileName = Path.Combine(folder, "settings.txt");
             MelveNiaSettings.Content content = new MelveNiaSettings.Content { kundenName = "Kunde A", scanStunde = 7 };
             content.ipRanges.Add(new IpRange("10.0.0.1-10.0.0.3"));
-            content.ipRanges.Add(new IpRange("printer-01.local") { datenAbfrage = 1, snmpV3User = "argos" });
+            content.ipRanges.Add(new IpRange("printer-01.local") { datenAbfrage = (byte)Definitions.DatenAbfrage.SnmpV3, snmpV3User = "argos" });
 
             Assert.Null(MelveNiaSettings.writeSettings(fileName, content));
             Assert.DoesNotContain("Kunde A", File.ReadAllText(fileName));
@@ -67,7 +67,7 @@ namespace Tests
                 new IpRange("192.168.1.254-192.168.2.1"),
                 new IpRange("192.168.5.7"),
                 new IpRange("drucker-3.example") { snmpCommunityString = "own" },
-                new IpRange("172.16.0.1") { datenAbfrage = 1, snmpV3User = "u", snmpV3AuthPassword = "a", snmpV3PrivPassword = "p", geraeteHersteller = "H", geraeteTyp = "T" } });
+                new IpRange("172.16.0.1") { datenAbfrage = (byte)Definitions.DatenAbfrage.SnmpV3, snmpV3User = "u", snmpV3AuthPassword = "a", snmpV3PrivPassword = "p", geraeteHersteller = "H", geraeteTyp = "T" } });
             manager.SetDefaultCommunityString("default");
 
             Assert.True(manager.isValid());

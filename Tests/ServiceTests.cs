@@ -170,7 +170,7 @@ namespace Tests
         public void FailedValueIsWithheldUntilTheFourthTry()
         {
             MibValue broken = new MibValue { name = "kaputt", queryString = "1.3.6.1.2.1.43.99.1" };
-            Device device = Printer(new MibValue { name = "serial", type = 2, queryString = "1.3.6.1.2.1.43.5.1.1.17.1" }, broken);
+            Device device = Printer(new MibValue { name = "serial", type = (byte)Definitions.MibValueTyp.SerienNr, queryString = "1.3.6.1.2.1.43.5.1.1.17.1" }, broken);
             for (int i = 0; i < 3; i++)
                 Assert.Null(DeviceQuery.QueryMibValues(device, new[] { broken }, DateTime.Now));
 
@@ -186,7 +186,7 @@ namespace Tests
         {
             MibValue counter = new MibValue { name = "counter", queryString = "1.3.6.1.2.1.43.10.2.1.4.1.1", lastQueried = DateTime.Now.AddDays(-1) };
             MibValue changed = new MibValue { name = "changed", directUpload = true, queryString = "1.3.6.1.2.1.43.10.2.1.4.1.2", lastValue = "45000" };
-            Device device = Printer(new MibValue { name = "serial", type = 2, queryString = "1.3.6.1.2.1.43.99.2" }, counter, changed);
+            Device device = Printer(new MibValue { name = "serial", type = (byte)Definitions.MibValueTyp.SerienNr, queryString = "1.3.6.1.2.1.43.99.2" }, counter, changed);
             Assert.Null(DeviceQuery.QueryMibValues(device, new[] { counter, changed }, DateTime.Now));
             Assert.Null(counter.lastQueried);
             // Once the serial number is readable again, the changed direct-upload value is still sent.
@@ -198,7 +198,7 @@ namespace Tests
         public void AnArticleNumberThatCouldNotBeReadIsReadAgainNextTime()
         {
             MibValue toner = new MibValue { name = "toner", queryString = "1.3.6.1.2.1.43.11.1.1.9.1.1", artikelNr = "1.3.6.1.2.1.43.11.1.1.6.1.1" };
-            Device device = Printer(new MibValue { name = "serial", type = 2, queryString = "1.3.6.1.2.1.43.5.1.1.17.1" }, toner);
+            Device device = Printer(new MibValue { name = "serial", type = (byte)Definitions.MibValueTyp.SerienNr, queryString = "1.3.6.1.2.1.43.5.1.1.17.1" }, toner);
             device.ipAddress = "127.0.0.9"; // the printer does not answer at first
             Assert.Null(DeviceQuery.QueryMibValues(device, new[] { toner }, DateTime.Now));
             device.ipAddress = "127.0.0.2";

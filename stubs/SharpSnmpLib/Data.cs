@@ -80,7 +80,6 @@ namespace Lextm.SharpSnmpLib
 
         internal ObjectIdentifier(byte[] contents) : base(SnmpType.ObjectIdentifier, contents) { _arcs = DecodeArcs(contents); }
 
-        public uint[] ToNumerical() => (uint[])_arcs.Clone();
 
         public override string ToString() => string.Join(".", _arcs);
 

@@ -43,7 +43,7 @@ namespace Lextm.SharpSnmpLib.Messaging
         internal static SnmpPdu Parse(byte[] buf, ref int pos, int limit)
         {
             var e = Ber.Read(buf, ref pos, limit);
-            if (e.Tag < 0xA0 || e.Tag > 0xA8) throw new SnmpException($"not a PDU: tag 0x{e.Tag:X2}");
+            if (e.Tag < (byte)SnmpType.GetRequestPdu || e.Tag > (byte)SnmpType.ReportPdu) throw new SnmpException($"not a PDU: tag 0x{e.Tag:X2}");
             int p = e.Start;
             int requestId = Ber.ReadInt(buf, ref p, e.End);
             int status = Ber.ReadInt(buf, ref p, e.End);
@@ -235,7 +235,7 @@ namespace Lextm.SharpSnmpLib.Messaging
             _pdu = new SnmpPdu(type, requestId, 0, 0, variables ?? throw new ArgumentNullException(nameof(variables)));
         }
 
-        protected RequestMessage(SnmpType type, int field2, int field3, VersionCode version, int messageId, int requestId,
+        protected RequestMessage(SnmpType type, int errorStatus, int errorIndex, VersionCode version, int messageId, int requestId,
             OctetString userName, OctetString contextName, IList<Variable> variables, IPrivacyProvider privacy,
             int maxMessageSize, ReportMessage report)
         {
@@ -247,7 +247,7 @@ namespace Lextm.SharpSnmpLib.Messaging
             _context = contextName ?? new OctetString(string.Empty);
             _privacy = privacy ?? throw new ArgumentNullException(nameof(privacy), "SNMP v3 here is authPriv: a privacy provider is needed");
             _report = report ?? throw new ArgumentNullException(nameof(report), "the discovery report is needed");
-            _pdu = new SnmpPdu(type, requestId, field2, field3, variables ?? throw new ArgumentNullException(nameof(variables)));
+            _pdu = new SnmpPdu(type, requestId, errorStatus, errorIndex, variables ?? throw new ArgumentNullException(nameof(variables)));
         }
 
         public VersionCode Version { get; }
@@ -275,7 +275,7 @@ namespace Lextm.SharpSnmpLib.Messaging
             byte[] encrypted = _privacy.Encrypt(scoped, engineId, boots, time, out byte[] salt);
             byte[] security = Ber.Constructed((byte)SnmpType.Sequence, Ber.Octets(engineId), Ber.Int(boots), Ber.Int(time),
                 _user.ToBytes(), Ber.Octets(new byte[auth.DigestLength]), Ber.Octets(salt));
-            byte[] message = Ber.Constructed((byte)SnmpType.Sequence, Ber.Int(3),
+            byte[] message = Ber.Constructed((byte)SnmpType.Sequence, Ber.Int((int)VersionCode.V3),
                 Ber.Constructed((byte)SnmpType.Sequence, Ber.Int(_messageId), Ber.Int(_maxMessageSize),
                     Ber.Octets(new byte[] { 0x07 }) /* auth, priv, reportable */, Ber.Int(3) /* USM */),
                 Ber.Octets(security), Ber.Octets(encrypted));
@@ -353,7 +353,7 @@ namespace Lextm.SharpSnmpLib.Messaging
                 Ber.Octets(none), Ber.Octets(none), Ber.Octets(none));
             byte[] scoped = Ber.Constructed((byte)SnmpType.Sequence, Ber.Octets(none), Ber.Octets(none),
                 new SnmpPdu(_type, _requestId, 0, 0, new List<Variable>()).ToBytes());
-            byte[] message = Ber.Constructed((byte)SnmpType.Sequence, Ber.Int(3),
+            byte[] message = Ber.Constructed((byte)SnmpType.Sequence, Ber.Int((int)VersionCode.V3),
                 Ber.Constructed((byte)SnmpType.Sequence, Ber.Int(_messageId), Ber.Int(_maxMessageSize),
                     Ber.Octets(new byte[] { 0x04 }) /* reportable */, Ber.Int(3)),
                 Ber.Octets(security), scoped);
